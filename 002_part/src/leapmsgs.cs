@@ -1,0 +1,17 @@
+using System;
+using Microsoft.JScript;
+using Microsoft.JScript.Vsa;
+
+[Serializable]
+public partial class leapmsgs : INeedEngine
+{
+	/// <summary>
+	/// Not serialized, so this stays null after deserialization until assigned again.
+	/// </summary>
+	[NonSerialized]
+	private VsaEngine engine;
+
+	static leapmsgs()
+	{
+	}
+}
