@@ -14,4 +14,14 @@ public partial class leapmsgs : INeedEngine
 	static leapmsgs()
 	{
 	}
+
+	public VsaEngine GetEngine()
+	{
+		return engine;
+	}
+
+	public void SetEngine(VsaEngine engine)
+	{
+		this.engine = engine;
+	}
 }

@@ -431,7 +431,7 @@ namespace com.pridator.LEAP.Base.Objects
 		{
 			if (name == null)
 				return;
-			if (name != null)
+			if (name == null)
 				name = "";
 			else
 				name = name.ToLower().Trim();
@@ -450,7 +450,7 @@ namespace com.pridator.LEAP.Base.Objects
 				int leg = groups.Length;
 				for (int i = 0; i < leg; i++)
 				{
-					// Uses reference equality on strings, not Equals.
+					// == on strings compares their values, so a name already present is not added again.
 					if ((groups[i].getName() == name))
 					{
 						return ;

@@ -53,7 +53,7 @@ namespace com.pridator.LEAP.Base.Utils
         
         public static HttpResult postString(string url, byte[] postData, CookieContainer cookieContainer)
         {
-            return null;
+            return innerpostString(url, postData, cookieContainer, null, null);
         }
         
         /// <summary>
@@ -137,7 +137,7 @@ namespace com.pridator.LEAP.Base.Utils
         /// </summary>
         public static event ConnServerOverEventHandler onConnServerOverEventHandler;
 
-        private static HttpResult innerpostString(String url, String postData, CookieContainer cookieContainer, Hashtable httpHeaders, String charSet)
+        private static HttpResult innerpostString(String url, byte[] postData, CookieContainer cookieContainer, Hashtable httpHeaders, String charSet)
         {
             HttpWebRequest request = null;
             HttpWebResponse response = null;
@@ -153,6 +153,13 @@ namespace com.pridator.LEAP.Base.Utils
                 setRequestProp(request, httpHeaders, cookieContainer);
                 request.Headers.Add("Data-Type","2");
                 request.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
+                request.ContentLength = postData == null ? 0 : postData.Length;
+                if (postData != null && postData.Length > 0)
+                {
+                    stream = request.GetRequestStream();
+                    stream.Write(postData, 0, postData.Length);
+                    stream.Close();
+                }
                 response = (HttpWebResponse)request.GetResponse();
                 if (cookieContainer != null && response != null
                     && response.Headers != null)
