@@ -45,17 +45,16 @@ namespace leapserver
         public void Start()
         {
             listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (Exception) { return; }
-                    try { Handle(context); }
-                    catch (Exception ex) { Console.WriteLine(ex.Message); context.Response.Abort(); }
-                }
-            }) { IsBackground = true }.Start();
+            listener.BeginGetContext(Next, null);
+        }
+
+        void Next(IAsyncResult ar)
+        {
+            HttpListenerContext context;
+            try { context = listener.EndGetContext(ar); listener.BeginGetContext(Next, null); }
+            catch (Exception) { return; }
+            try { lock (sessions) Handle(context); }
+            catch (Exception ex) { Console.WriteLine(ex.Message); context.Response.Abort(); }
         }
 
         public void Stop()

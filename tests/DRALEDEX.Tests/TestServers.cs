@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace DRALEDEX.Tests
 {
@@ -24,14 +23,16 @@ namespace DRALEDEX.Tests
             url = "http://127.0.0.1:" + FreePort() + "/";
             listener.Prefixes.Add(url);
             listener.Start();
-            new Thread(() =>
+            AsyncCallback next = null;
+            next = ar =>
             {
-                while (listener.IsListening)
-                {
-                    try { var c = listener.GetContext(); handler(c); c.Response.Close(); }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
+                HttpListenerContext c;
+                try { c = listener.EndGetContext(ar); listener.BeginGetContext(next, null); }
+                catch (Exception) { return; }
+                try { handler(c); } catch (Exception) { }
+                c.Response.Close();
+            };
+            listener.BeginGetContext(next, null);
             return listener;
         }
     }
