@@ -13,7 +13,7 @@ namespace Microsoft.International.Converters.PinYinConverter
 {
     public class ChineseChar
     {
-        public static string UnihanReadingsFile = "/usr/share/unicode/Unihan_Readings.txt.bz2";
+        private const string UnihanReadingsFile = "/usr/share/unicode/Unihan_Readings.txt.bz2";
 
         private static Dictionary<char, string[]> _readings;
         private static readonly object _lock = new object();

@@ -1,4 +1,3 @@
-using DRALEDEX.Setting;
 using MahApps.Metro.Controls;
 using System;
 using System.Windows;

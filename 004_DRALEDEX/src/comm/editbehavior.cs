@@ -80,6 +80,9 @@ namespace DRALEDEX.comm
 
         protected virtual void OnIsOpenChanged(RoutedPropertyChangedEventArgs<bool> args)
         {
+            // While the list is open, Enter picks a name. The editor's own PreviewKeyDown runs
+            // before this behavior's, so it reads UseEnter before the pick closes the list.
+            UseEnter = args.NewValue;
             System.Diagnostics.Debug.WriteLine("---------------------");
             if (args.NewValue && _container == null)
             {
@@ -323,6 +326,9 @@ namespace DRALEDEX.comm
         #endregion
 
         #region Properties 属性
+        /// <summary>True while Enter belongs to the @ list, so the editor does not send on it.</summary>
+        public bool UseEnter { get; set; }
+
         [CustomPropertyValueEditor(CustomPropertyValueEditor.PropertyBinding)]
         public bool IsOpen
         {

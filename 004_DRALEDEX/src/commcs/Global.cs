@@ -203,6 +203,9 @@ namespace DRALEDEX.commcs
                 return;
             }
             leapisipprovider.getinstance().Serverurl = this.leapurl;
+            leapisipprovider.getinstance().Systemname = this.leapsystemname;
+            leapisipprovider.getinstance().CloudAppID = this.leapcloudAppID;
+            leapisipprovider.getinstance().SystemAreaID = this.leapsystemAreaID;
             leapisipprovider.getinstance().onleaploginOver += Global_onleaploginOver;
             leapisipprovider.getinstance().LoginEvent(this._leapusername,this._leapuserpass);
         }

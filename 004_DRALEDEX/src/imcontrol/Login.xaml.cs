@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DRALEDEX.commcs;
-using DRALEDEX.utils;
 using DRALEDEX.dataPro;
 
 namespace DRALEDEX.imcontrol

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using DRALEDEX.utils;
 using DRALEDEX.commcs;
 using DRALEDEX.dataPro;
 using DRALEDEX.imbo;

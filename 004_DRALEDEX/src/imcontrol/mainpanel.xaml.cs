@@ -406,7 +406,7 @@ namespace DRALEDEX.imcontrol
                             // longer than 15 characters is listed as a group, any other as a user.
                             _mui = new MessageListItem();
                             _mui.MessageTitle = _msg.fromUserName;
-                            _mui.MessageItemType = _msg.jid.Length > 15 ? ItemType.群组 : ItemType.用户;
+                            _mui.MessageItemType = _msg.jid.Length > 15 ? ItemType.Group : ItemType.User;
                             _mui.MessageItemContent = _msg.content;
                             _mui.Headimage = dataInfos.getinstance().getUserHeadImage(_msg.jid);
                             _mui.Jid = _msg.jid;

@@ -864,7 +864,7 @@ namespace DRALEDEX.imcontrol
                 }
                 // Any shown message from someone else that is not yet READ is marked read. This
                 // includes history drawn by init.
-                if (msg.fromUserId != Global.getinstinance().MyAccount.userId   &&!(msg.messageState==(int)MSGSTATE.READ)  )
+                if (msg.fromUserId != Global.getinstinance().MyAccount.userId   &&!(msg.messageState==(int)MSGSTATE.OVERREAD)  )
                 {
                     msg.UpdateIsRead(msg.messageId);
                 }

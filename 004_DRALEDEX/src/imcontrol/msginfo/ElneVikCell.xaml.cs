@@ -1,8 +1,6 @@
-using DRALEDEX.bmdy;
 using DRALEDEX.commcs;
 using DRALEDEX.dataPro;
 using DRALEDEX.imbo;
-using DRALEDEX.yumicontrol.dialog;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using System;
@@ -22,13 +20,8 @@ using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using Window = System.Windows.Window;
 using System.Windows.Controls.Primitives;
-using DRALEDEX.imbo.dats;
 using System.Windows.Threading;
 using System.Timers;
-using DRALEDEX.imcontrol.im;
-using DRALEDEX.imbo.protoc;
-using DRALEDEX.yumicontrol;
-using DRALEDEX.yumicontrol.dialog.chat;
 
 namespace DRALEDEX.imcontrol.msginfo
 {
@@ -506,7 +499,7 @@ namespace DRALEDEX.imcontrol.msginfo
             kWCMessageType messageType = type;
             // Types outside this list get no forward or recall items. Note that it is the cell's
             // own menu that is cleared here, not the bubble's.
-            if (messageType != kWCMessageType.Text && messageType != kWCMessageType.Emotion && messageType != kWCMessageType.Image && messageType != kWCMessageType.Video && messageType != kWCMessageType.Location && messageType != kWCMessageType.Link && messageType != kWCMessageType.File)
+            if (messageType != kWCMessageType.kWCMessageTypeText && messageType != kWCMessageType.kWCMessageTypeGif && messageType != kWCMessageType.kWCMessageTypeImage && messageType != kWCMessageType.kWCMessageTypeVideo && messageType != kWCMessageType.kWCMessageTypeLocation && messageType != kWCMessageType.kWCMessageTypeLink && messageType != kWCMessageType.kWCMessageTypeFile)
             {
                 this.ContextMenu = null;
                 return;

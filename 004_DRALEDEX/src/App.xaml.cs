@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DRALEDEX
+{
+    public partial class App : Application
+    {
+    }
+}
