@@ -80,7 +80,7 @@ namespace agsXMPP
 
         public void Close()
         {
-            try { SendRaw("</stream:stream>"); } catch (Exception) { }
+            try { SendRaw("</stream:stream>"); } catch (IOException) { }
             Disconnect();
         }
 
@@ -226,9 +226,9 @@ namespace agsXMPP
             byte[] data = Encoding.UTF8.GetBytes(xml);
             lock (_sendLock)
             {
-                if (_stream == null)
-                    throw new IOException("not connected");
-                _stream.Write(data, 0, data.Length);
+                // Like a closed connection, a stanza sent while disconnected goes nowhere.
+                if (_stream != null)
+                    _stream.Write(data, 0, data.Length);
             }
         }
 
