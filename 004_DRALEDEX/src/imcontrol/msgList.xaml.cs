@@ -139,8 +139,13 @@ namespace DRALEDEX.imcontrol
         {
             MessageListItem _item = Lb_MsgList.SelectedItem as MessageListItem;
             if (_arranging || _item == null) return;
-            _item.UnReadCount = 0;
-            Lb_MsgList.Items.Refresh();
+            if (_item.UnReadCount > 0)
+            {
+                _item.UnReadCount = 0;
+                _arranging = true;
+                Lb_MsgList.Items.Refresh();
+                _arranging = false;
+            }
             onmsgrequired?.Invoke(_item);
         }
     }
