@@ -127,6 +127,30 @@ namespace DRALEDEX.Tests
         }
 
         [Fact]
+        public void D10_message_state_is_stored_and_never_set_back()
+        {
+            var store = DRALEDEX.dataPro.SaveDataToFile.getInstance();
+            string folder = store.getAppStartPath() + @"\data\d10user";
+            string file = folder + @"\mo10002.dat";
+            var message = new Messageobject { messageId = "m1", jid = "10002", myUserId = "d10user" };
+            var history = new List<MessageobjectFile> { new MessageobjectFile(new Messageobject { messageId = "m0" }), new MessageobjectFile(message) };
+            try
+            {
+                store.SaveData2Task(file, history);
+                message.UpdateIsSent();
+                Assert.Equal((int)MSGSTATE.OVERSEND, ((List<MessageobjectFile>)store.GetData(file))[1].messageState);
+                message.UpdateIsRead("m1");
+                message.UpdateIsSent();
+                store.SaveTaskDataNow();
+                var stored = (List<MessageobjectFile>)store.GetData(file);
+                Assert.Equal((int)MSGSTATE.OVERREAD, stored[1].messageState);
+                Assert.Equal((int)MSGSTATE.NONO, stored[0].messageState);
+                Assert.Equal((int)MSGSTATE.OVERREAD, message.messageState);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
         public void D18_pending_saves_are_served_and_written_now()
         {
             var store = DRALEDEX.dataPro.SaveDataToFile.getInstance();
