@@ -130,8 +130,8 @@ namespace DRALEDEX.Tests
         public void D10_message_state_is_stored_and_never_set_back()
         {
             var store = DRALEDEX.dataPro.SaveDataToFile.getInstance();
-            string folder = store.getAppStartPath() + @"\data\d10user";
-            string file = folder + @"\mo10002.dat";
+            string folder = store.getAppStartPath() + @"\data";
+            string file = folder + @"\d10user\mo10002.dat";
             var message = new Messageobject { messageId = "m1", jid = "10002", myUserId = "d10user" };
             var history = new List<MessageobjectFile> { new MessageobjectFile(new Messageobject { messageId = "m0" }), new MessageobjectFile(message) };
             try
