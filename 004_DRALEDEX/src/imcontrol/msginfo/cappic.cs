@@ -67,6 +67,7 @@ namespace DRALEDEX.imcontrol.msginfo
                 (int)(Math.Min(_start.Value.X, end.X) * sx), (int)(Math.Min(_start.Value.Y, end.Y) * sy),
                 (int)(Math.Abs(_start.Value.X - end.X) * sx), (int)(Math.Abs(_start.Value.Y - end.Y) * sy));
             _start = null;
+            area.Intersect(new System.Drawing.Rectangle(0, 0, _screen.Width, _screen.Height));
             if (area.Width > 0 && area.Height > 0)
                 onPicOver?.Invoke(_screen.Clone(area, _screen.PixelFormat));
             Close();
