@@ -111,7 +111,7 @@ namespace leapserver
                     rows = rows.Where(r => column != null && Value(r, column) == parameter.value);
                 }
                 writer.writeArray(Columns);
-                writer.writeArray(rows.Select(r => (object)Columns.Select(c => c == "Jid" && r.ContainsKey("Userid") ? Jid(r) : Value(r, c)).ToArray()).ToArray());
+                writer.writeArray(rows.Select(r => (object)Columns.Select(c => Value(r, c)).ToArray()).ToArray());
             }
             else if (method == "registIMUser")
             {

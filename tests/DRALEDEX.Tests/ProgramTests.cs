@@ -60,6 +60,7 @@ namespace DRALEDEX.Tests
                 Assert.Equal("d2,d3", person.Orgid);
                 Assert.Equal("L", person.Nameinitial);
 
+                Assert.True(string.IsNullOrEmpty(all.Single(u => u.Id == "p3").Jid));
                 string jid = leapisipprovider.getinstance().app_registIMUser("u3");
                 Assert.Equal("10003", jid);
                 Assert.Equal(jid, leapisipprovider.getinstance().app_registIMUser("u3"));
