@@ -1,7 +1,8 @@
 // Stand-in for the LEAP RPC server, which cannot be had here. It answers the fixrpc calls that
 // the program makes (login, getUserData, registIMUser, logout) from the departments and people
 // in leapdata.json, over an HttpListener on 127.0.0.1, with the project's own
-// FixedLengthReader/FixedLengthWriter. Start: leapserver.exe PORT [DATAFILE]
+// FixedLengthReader/FixedLengthWriter. The IM API (ImApi.cs) shares its port and sessions.
+// Start: leapserver.exe PORT [DATAFILE]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,11 +12,11 @@ using System.Threading;
 using com.pridator.LEAP.Base.Objects;
 using ICSharpCode.SharpZipLib.GZip;
 using LEAPClient;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace leapserver
 {
-    public class LeapServer
+    public partial class LeapServer
     {
         /// <summary>The columns of getUserData, in the order they are sent.</summary>
         public static readonly string[] Columns = { "Id", "Userid", "Jid", "Name", "Nameinitial", "Orgid", "Cnname", "Syscode", "Orderid" };
@@ -23,13 +24,17 @@ namespace leapserver
         readonly HttpListener listener = new HttpListener();
         readonly List<Dictionary<string, string>> departments;
         readonly List<Dictionary<string, string>> people;
+        readonly string xmppHost;
+        readonly string avatarFolder;
         readonly Dictionary<string, Dictionary<string, string>> sessions = new Dictionary<string, Dictionary<string, string>>();
 
         public LeapServer(int port, string dataFile)
         {
-            var data = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, string>>>>(File.ReadAllText(dataFile));
-            departments = data["departments"];
-            people = data["people"];
+            var data = JObject.Parse(File.ReadAllText(dataFile));
+            departments = data["departments"].ToObject<List<Dictionary<string, string>>>();
+            people = data["people"].ToObject<List<Dictionary<string, string>>>();
+            xmppHost = (string)data["xmppHost"];
+            avatarFolder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), "avatars");
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
@@ -53,7 +58,11 @@ namespace leapserver
             HttpListenerContext context;
             try { context = listener.EndGetContext(ar); listener.BeginGetContext(Next, null); }
             catch (Exception) { return; }
-            try { lock (sessions) Handle(context); }
+            try
+            {
+                lock (sessions)
+                    if (context.Request.Url.AbsolutePath.StartsWith("/LEAP/")) Handle(context); else HandleIm(context);
+            }
             catch (Exception ex) { Console.WriteLine(ex.Message); context.Response.Abort(); }
         }
 
@@ -136,13 +145,13 @@ namespace leapserver
             return row.ContainsKey(column) ? row[column] : "";
         }
 
-        /// <summary>A person's IM jid, numeric, given once and kept for the life of the server.</summary>
+        /// <summary>A person's IM jid, 8 numeric digits, given once and kept for the life of the server.</summary>
         string Jid(Dictionary<string, string> person)
         {
             lock (people)
             {
                 if (string.IsNullOrEmpty(Value(person, "Jid")))
-                    person["Jid"] = (10001 + people.Max(p => string.IsNullOrEmpty(Value(p, "Jid")) ? 0 : int.Parse(p["Jid"]) - 10000)).ToString();
+                    person["Jid"] = (1 + people.Max(p => string.IsNullOrEmpty(Value(p, "Jid")) ? 10000000 : int.Parse(p["Jid"]))).ToString();
                 return person["Jid"];
             }
         }

@@ -52,7 +52,7 @@ namespace DRALEDEX.Tests
                 client.getWriter().write("123456");
                 Assert.True(client.send());
                 Assert.Equal(1, client.getReader().readInteger());
-                Assert.Equal("10002", client.getReader().readString());
+                Assert.Equal("10000002", client.getReader().readString());
                 Assert.Equal("李四", client.getReader().readString());
                 client.close();
                 Assert.Contains("sessionid=", client.cookieContainer.Cookie);

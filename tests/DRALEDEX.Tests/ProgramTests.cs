@@ -45,7 +45,7 @@ namespace DRALEDEX.Tests
                 LoginResult ok = Login("zhangsan", "123456");
                 Assert.True(ok.Success);
                 Assert.Equal("", ok.Error);
-                Assert.Equal("10001", ok.User.data.userId);
+                Assert.Equal("10000001", ok.User.data.userId);
                 Assert.Equal("张三", ok.User.data.nickname);
                 Assert.False(string.IsNullOrEmpty(ok.User.data.access_token));
 
@@ -56,13 +56,13 @@ namespace DRALEDEX.Tests
                 Assert.Equal("研发部", department.Cnname);
                 leapuser person = all.Single(u => u.Id == "p2");
                 Assert.Equal("u2", person.Userid);
-                Assert.Equal("10002", person.Jid);
+                Assert.Equal("10000002", person.Jid);
                 Assert.Equal("d2,d3", person.Orgid);
                 Assert.Equal("L", person.Nameinitial);
 
                 Assert.True(string.IsNullOrEmpty(all.Single(u => u.Id == "p3").Jid));
                 string jid = leapisipprovider.getinstance().app_registIMUser("u3");
-                Assert.Equal("10003", jid);
+                Assert.Equal("10000003", jid);
                 Assert.Equal(jid, leapisipprovider.getinstance().app_registIMUser("u3"));
                 Assert.Null(leapisipprovider.getinstance().app_registIMUser("nobody"));
 
