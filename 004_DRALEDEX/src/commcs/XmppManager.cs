@@ -2,6 +2,7 @@ using System;
 using System.Xml.Linq;
 using agsXMPP;
 using agsXMPP.protocol.client;
+using DRALEDEX.dataPro;
 using DRALEDEX.imbo;
 using Newtonsoft.Json;
 
@@ -18,6 +19,7 @@ namespace DRALEDEX.commcs
         private static readonly XNamespace Client = "jabber:client";
         private static readonly XNamespace Receipts = "urn:xmpp:receipts";
         private static readonly XNamespace Muc = "http://jabber.org/protocol/muc";
+        private static readonly XNamespace DataForm = "jabber:x:data";
 
         public XmppClientConnection XmppCon { get; private set; }
 
@@ -25,6 +27,7 @@ namespace DRALEDEX.commcs
         {
             XmppCon = new XmppClientConnection();
             XmppCon.OnXmppConnectionStateChanged += (sender, state) => Global.getinstinance().LoginStateChange(state);
+            XmppCon.OnXmppConnectionStateChanged += XmppCon_OnStateChanged;
             XmppCon.OnError += (sender, ex) => LogHelper.log.Error("XMPP: " + ex.Message, ex);
             XmppCon.OnMessage += XmppCon_OnMessage;
         }
@@ -62,7 +65,15 @@ namespace DRALEDEX.commcs
                 new XElement(Muc + "x", new XElement(Muc + "history", new XAttribute("maxstanzas", "0")))));
         }
 
-        /// <summary>Gives the room a new jid, creates it on the server by entering it, and accepts the default configuration.</summary>
+        /// <summary>A new session enters each of the user's stored rooms, so that their messages come in.</summary>
+        private void XmppCon_OnStateChanged(object sender, XmppConnectionState state)
+        {
+            if (state != XmppConnectionState.SessionStarted) return;
+            foreach (Roomfile room in dataInfos.getinstance().getmyroominfo().ToArray())
+                if (!string.IsNullOrEmpty(room.jid)) joinGroup(room.jid, room.name);
+        }
+
+        /// <summary>Gives the room a new jid, creates it on the server by entering it, and configures it to persist.</summary>
         public void xCreateGroup(Roomfile room)
         {
             room.jid = Guid.NewGuid().ToString("N");
@@ -72,7 +83,9 @@ namespace DRALEDEX.commcs
                 new XAttribute("type", "set"),
                 new XAttribute("id", Guid.NewGuid().ToString("N")),
                 new XElement((XNamespace)"http://jabber.org/protocol/muc#owner" + "query",
-                    new XElement((XNamespace)"jabber:x:data" + "x", new XAttribute("type", "submit")))));
+                    new XElement(DataForm + "x", new XAttribute("type", "submit"),
+                        new XElement(DataForm + "field", new XAttribute("var", "FORM_TYPE"), new XElement(DataForm + "value", "http://jabber.org/protocol/muc#roomconfig")),
+                        new XElement(DataForm + "field", new XAttribute("var", "muc#roomconfig_persistentroom"), new XElement(DataForm + "value", "1"))))));
         }
 
         public void CloseAll()
