@@ -80,9 +80,6 @@ namespace DRALEDEX.comm
 
         protected virtual void OnIsOpenChanged(RoutedPropertyChangedEventArgs<bool> args)
         {
-            // While the list is open, Enter picks a name. The editor's own PreviewKeyDown runs
-            // before this behavior's, so it reads UseEnter before the pick closes the list.
-            UseEnter = args.NewValue;
             System.Diagnostics.Debug.WriteLine("---------------------");
             if (args.NewValue && _container == null)
             {
@@ -189,6 +186,8 @@ namespace DRALEDEX.comm
             {
                 if (_container != null && _Child != null)
                 {
+                    // This Enter picks a name; the editor's KeyDown, which comes after, does not send.
+                    UseEnter = true;
                     insertValue();
                 }
             }
@@ -326,7 +325,7 @@ namespace DRALEDEX.comm
         #endregion
 
         #region Properties 属性
-        /// <summary>True while Enter belongs to the @ list, so the editor does not send on it.</summary>
+        /// <summary>Set when an Enter has picked a name from the @ list, so the editor does not send on it.</summary>
         public bool UseEnter { get; set; }
 
         [CustomPropertyValueEditor(CustomPropertyValueEditor.PropertyBinding)]

@@ -617,6 +617,12 @@ namespace DRALEDEX.commcs
                     openXmppconn();
                 });
                 _client1.SetComleteEvent(_eve);
+                _client.SetComleteEvent((object sender, UploadDataCompletedEventArgs e) =>
+                {
+                    RtnRooms restultObj = JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result));
+                    if (restultObj != null && restultObj.data != null && restultObj.data.Count > 0)
+                        dataInfos.getinstance().saveroom(restultObj.data);
+                });
             } catch (Exception ex) {
                 LogHelper.log.Error(ex.Message,ex);
                 Console.WriteLine("加载房间时出错" + ex.Message);
@@ -780,7 +786,7 @@ namespace DRALEDEX.commcs
             string _messageid = Guid.NewGuid().ToString("N");
             Messageobject _msg = new Messageobject();
             BitmapImage bitma = null;
-            switch (localpath.Substring(localpath.ToLower().LastIndexOf('.') + 1))
+            switch (localpath.Substring(localpath.LastIndexOf('.') + 1).ToLower())
             {
                 case "png":
                 case "jpg":

@@ -671,6 +671,7 @@ namespace DRALEDEX.dataPro
         }
 
         public void addMyroominfo(Roomfile _froom) {
+            getmyroominfo();
             if (!string.IsNullOrEmpty(_froom.jid) && !_dimyroom.ContainsKey(_froom.jid))
             {
                 _dimyroom.Add(_froom.jid, _froom);

@@ -132,6 +132,7 @@ namespace DRALEDEX.imcontrol
 
         private void btncancel_Click(object sender, RoutedEventArgs e)
         { 
+            this.Close();
         }
 
         private void btnok_Click(object sender, RoutedEventArgs e)
@@ -166,12 +167,18 @@ namespace DRALEDEX.imcontrol
 
         private void GroupCreateUpdate_ongroupCreateOrUpdateOver(bool success, string _msg)
         {
-            
+            // Raised on a web client's thread.
+            this.Invoke(() =>
+            {
+                if (success) this.Close();
+                else MessageBox.Show(this, _msg);
+            });
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             dataInfos.getinstance().onsearchover -= GroupCreateUpdate_onsearchover;
+            Global.getinstinance().ongroupCreateOrUpdateOver -= GroupCreateUpdate_ongroupCreateOrUpdateOver;
             // Detaches the shared nodes. A WPF item can have only one parent, so the next window
             // could not add them while this one still holds them.
             treeorgs.Items.Clear();

@@ -82,8 +82,11 @@ namespace DRALEDEX.imcontrol
                 }
                 else
                 {
+                    pagecontrol.Visibility = System.Windows.Visibility.Visible;
                     this.pagecontrol.ValueChanged+=new System.Windows.RoutedPropertyChangedEventHandler<double>(Pagecontrol_ValueChanged);
                     pagecontrol.Value = 0;
+                    // Value may already be 0, which raises no ValueChanged: show the first page here.
+                    Pagecontrol_ValueChanged(pagecontrol, null);
                 }
             }
             else {

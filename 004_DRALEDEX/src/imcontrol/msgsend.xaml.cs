@@ -85,8 +85,8 @@ namespace DRALEDEX.imcontrol
 
         /// <summary>
         /// Loads the history of the current session. It does nothing without a session or a Jid.
-        /// The heavy part runs at ApplicationIdle, so the control is drawn and the caret placed
-        /// first.
+        /// The history is loaded, indexed and drawn before it returns, so that a message added
+        /// right after it goes after the history, once.
         /// </summary>
         public void init()
         {
@@ -101,7 +101,7 @@ namespace DRALEDEX.imcontrol
             //设置光标
             rtf_sendMessage.Focus();
 
-            this.Dispatcher.BeginInvoke(new Action(delegate ()
+            this.Dispatcher.Invoke(new Action(delegate ()
             {
                 if (sess.isGroup)
                 {
@@ -154,7 +154,7 @@ namespace DRALEDEX.imcontrol
                     }
                 }
                 SCR.ScrollToEnd();
-            }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+            }), System.Windows.Threading.DispatcherPriority.Send);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace DRALEDEX.dataPro.searchPro
                     int _count = dataInfos.getinstance().Lstfriend.Count;
                     for (int i = 0; i < _count; i += 100)
                     {
-                        searchsingle ss= new searchsingle(i, i + 99);
+                        searchsingle ss= new searchsingle(i, i + 100);
                         ss.onsearchover+=new searchsingle.searchover(_single_onsearchover);
                         this._lstpro.Add(ss);
                     }
@@ -57,7 +57,7 @@ namespace DRALEDEX.dataPro.searchPro
                     int _count = dataInfos.getinstance().Lstfriend.Count;
                     for (int i = 0; i < _count; i += 100)
                     {
-                        searchsingle ss = new searchsingle(i, i + 99,_filter);
+                        searchsingle ss = new searchsingle(i, i + 100,_filter);
                         ss.onsearchover += new searchsingle.searchover(_single_onsearchover);
                         this._lstpro.Add(ss);
                     }
