@@ -106,11 +106,67 @@ namespace DRALEDEX.Tests
             Assert.Equal("6", blocks.All[1][1][1]);
             Assert.Equal(7, ((Dictionary<string, int>)reader.read(typeof(Dictionary<string, int>)))["k"]);
             Assert.Equal(FixedLengthReader.TYPE_NONE, reader.hasNext());
+            Assert.Equal(0, reader.readInteger());
+            Assert.Equal(0.0, reader.readDouble());
 
             // A stream cut inside a value ends quietly with default values.
             var cut = new FixedLengthReader(new MemoryStream(all, 0, 5));
             Assert.Equal("", cut.readString() ?? "");
             Assert.Null(cut.read(typeof(string[])));
+            Assert.Equal(FixedLengthReader.TYPE_NONE, cut.hasNext());
+        }
+
+        class Entries : IReadHandler
+        {
+            public List<object> All = new List<object>();
+            public void onData(int index, object data) { Assert.Equal(All.Count, index); All.Add(data); }
+        }
+
+        static void Within(int milliseconds, Action action)
+        {
+            var run = System.Threading.Tasks.Task.Run(action);
+            Assert.True(run.Wait(milliseconds), "did not finish");
+        }
+
+        [Fact]
+        public void L2_empty_entries_moved_streams_short_streams_and_other_cultures()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var buffer = new MemoryStream();
+            var writer = new FixedLengthWriter(buffer);
+            writer.writeArray(new object[] { "a", "", "c" });
+            writer.writeArray(new object[] { "", "d" });
+            var written = new MemoryStream();
+            written.Write(new byte[] { 4, 5 }, 0, 2);
+            Within(5000, () => writer.write(written));
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                writer.write(2.5);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            writer.write(new MemoryStream(new byte[] { 1, 2, 3 }));
+            byte[] all = buffer.ToArray();
+
+            var reader = new FixedLengthReader(new MemoryStream(all));
+            Assert.Equal(new[] { "a", null, "c" }, (string[])reader.read(typeof(string[])));
+            var entries = new Entries();
+            reader.readArray(typeof(string), entries);
+            Assert.Equal(new object[] { null, "d" }, entries.All);
+            var copy = new MemoryStream();
+            reader.read(copy);
+            Assert.Equal(new byte[] { 4, 5 }, copy.ToArray());
+            Assert.Equal(2.5, reader.readDouble());
+
+            // A stream value whose data ends early copies what arrived and ends the reader.
+            var cut = new FixedLengthReader(new MemoryStream(all, 0, all.Length - 1));
+            cut.read(typeof(string[]));
+            cut.readArray(typeof(string), new Entries());
+            cut.read(new MemoryStream());
+            cut.readDouble();
+            var part = new MemoryStream();
+            Within(5000, () => cut.read(part));
+            Assert.Equal(new byte[] { 1, 2 }, part.ToArray());
             Assert.Equal(FixedLengthReader.TYPE_NONE, cut.hasNext());
         }
 
@@ -159,6 +215,33 @@ namespace DRALEDEX.Tests
                 Assert.IsType<WebException>(failure);
             }
             finally { HttpUtils.onConnServerOverEventHandler -= onFailure; }
+        }
+
+        [Fact]
+        public void L3_unread_redirects_and_rpc_answers_give_their_connection_back()
+        {
+            string url;
+            var listener = TestServers.Serve(c =>
+            {
+                c.Response.StatusCode = c.Request.Url.AbsolutePath == "/moved" ? 302 : 200;
+                byte[] body = new byte[4096];
+                c.Response.OutputStream.Write(body, 0, body.Length);
+            }, out url);
+            try
+            {
+                Within(20000, () =>
+                {
+                    for (int i = 0; i < 4; i++) Assert.Null(HttpUtils.post2(url + "moved", null));
+                    var client = new HttpServiceClient(url + "rpc");
+                    for (int i = 0; i < 4; i++)
+                    {
+                        client.callService("logout");
+                        Assert.True(client.send());
+                        client.close();
+                    }
+                });
+            }
+            finally { listener.Close(); }
         }
 
         [Fact]

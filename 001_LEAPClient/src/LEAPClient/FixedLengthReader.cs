@@ -361,8 +361,10 @@ namespace LEAPClient
                             int len=readInt();
                             if (len == 0)
                             {
-                                li.Add(getNullValue(cls));
+                                li.Add(getNullValue(clsn));
                             }
+                            else
+                            {
                             byte[] cs = (byte[])readBytes(len);
                             if (clsn == typeof(byte[])|| clsn == typeof(Byte[])) li.Add(cs);
                             else
@@ -375,6 +377,7 @@ namespace LEAPClient
                                 else 
                                     li.Add(JsonConvert.DeserializeObject(txt,clsn));
                                 
+                            }
                             }
                         }
                         else
@@ -452,8 +455,9 @@ namespace LEAPClient
                             if (len == 0)
                             {
                                 handler.onData(rowNum, getNullValue(cls));
-                                //not break;
                             }
+                            else
+                            {
                             byte[] cs = (byte[])readBytes(len);
                             Object obj = null;
                             if (cls == typeof(byte[]) || cls == typeof(byte[])) obj=cs;
@@ -470,6 +474,7 @@ namespace LEAPClient
 
                             }
                             handler.onData(rowNum, obj);
+                            }
 
                         }
                         else
@@ -513,8 +518,8 @@ namespace LEAPClient
         }
 
         /// <summary>
-        /// Returns null when the next value is neither a plain value nor an array, for example a
-        /// stream or the end of data.
+        /// Returns getNullValue(cls) (null, or a zero for a value type) when the next value is
+        /// neither a plain value nor an array, for example a stream or the end of data.
         /// </summary>
         public object read(Type  cls)
         {
@@ -527,7 +532,7 @@ namespace LEAPClient
             }else if(type==TYPE_ARRAY){
                 return innerReadArray(	cls);
             }
-            return null;//TYPE_NONE		
+            return getNullValue(cls);//TYPE_NONE		
         }
 
         public void readArray(Type cls,IReadHandler handler)
@@ -643,7 +648,8 @@ namespace LEAPClient
 
         /// <summary>
         /// Copies exactly len bytes of a stream value into outStream and then closes outStream. A
-        /// missing or empty stream leaves outStream unwritten.
+        /// missing or empty stream leaves outStream unwritten; data that ends early is copied as
+        /// far as it goes and marks the reader over.
         /// </summary>
         public void read(Stream outStream)
         {
@@ -684,7 +690,7 @@ namespace LEAPClient
                         int left = len;
                         int buffersize = 1024;
                         if (left < sbr.Length) buffersize = left;
-                        while ((b = read(input, sbr, buffersize)) > -1)
+                        while ((b = read(input, sbr, buffersize)) > 0)
                         {
                             outStream.Write(sbr, 0, b);
 

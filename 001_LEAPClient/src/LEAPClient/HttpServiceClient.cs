@@ -99,6 +99,7 @@ namespace LEAPClient
                 catch (Exception exx)
                 {
                     Console.Out.WriteLine(exx.Message);
+                    throw;
                 }
             }
             else
@@ -159,6 +160,7 @@ namespace LEAPClient
         /// </summary>
         public void close(){
             request = null;
+            if (response != null) response.Close();
             response = null;
             if(writer!=null){
                 try {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace LEAPClient
@@ -18,13 +19,13 @@ namespace LEAPClient
             output.WriteByte(StatusCode.isNotNull);
             String txt = null;
             Type cls=obj.GetType();
-            // Convert.ToString uses the current culture, so a double may be written with a comma
-            // as decimal separator.
+            // Doubles and floats are written in the invariant culture, with a point as decimal
+            // separator, whatever the machine's culture.
             if(cls==typeof(String)) txt=Convert.ToString(obj);
             else if (cls == typeof(Int32)) txt = Convert.ToString(obj);
-            else if (cls==typeof(Double)) txt=Convert.ToString(obj);
+            else if (cls==typeof(Double)) txt=Convert.ToString(obj, CultureInfo.InvariantCulture);
             else if (cls == typeof(Int64)) txt = Convert.ToString(obj);
-            else if (cls == typeof(float)) txt = Convert.ToString(obj);
+            else if (cls == typeof(float)) txt = Convert.ToString(obj, CultureInfo.InvariantCulture);
             else if (cls == typeof(byte)) txt = Convert.ToString(obj);
             else if (cls == typeof(Int16)) txt = Convert.ToString(obj);
             else

@@ -6,8 +6,8 @@ using Newtonsoft.Json;
 namespace LEAPClient
 {
     /// <summary>
-    /// Writes isNotNull, the stream length, and then the bytes. It needs a seekable input because
-    /// it reads Length, and it always closes input.
+    /// Writes isNotNull, the stream length, and then the bytes from the start. It needs a seekable
+    /// input because it reads Length, and it always closes input.
     /// </summary>
     public class StreamSerializer
     {
@@ -21,6 +21,7 @@ namespace LEAPClient
 		
             Stream input = (Stream) obj;
             int len = (int)input.Length;
+            input.Position = 0;
             Utils.write(output, len);			
             if (len > 0)
             {
@@ -57,6 +58,7 @@ namespace LEAPClient
                     }
                 }
             }
+            else input.Close();
 		
         }
     }

@@ -83,8 +83,8 @@ namespace com.pridator.LEAP.Base.Utils
 		 * @return 返回响应字符串
 		 */
 		public static String post2(String url, byte[] postData, CookieContainer cookieContainer, String contentType, Hashtable httpHeaders, String charSet) {
-			// The HttpResult is not closed here after being read, so the response is closed only
-			// when the stream reads are disposed.
+			// The HttpResult is closed in the finally block, read or not, so a non-OK response
+			// does not hold its connection.
 			HttpResult result = null;
 			try {
 				result = innerpost(url, postData, cookieContainer, false, contentType, httpHeaders, charSet);
@@ -95,6 +95,10 @@ namespace com.pridator.LEAP.Base.Utils
 			}
 			catch (Exception e) {
 				Console.WriteLine(e.Message);
+			}
+			finally {
+				if (result != null)
+					result.close();
 			}
 			return null;
 		}
@@ -191,6 +195,8 @@ namespace com.pridator.LEAP.Base.Utils
             }
             catch (WebException w)
             {
+                if (w.Response != null)
+                    w.Response.Close();
                 if (stream != null)
                     stream.Close();
                 if (result != null)
@@ -299,6 +305,8 @@ namespace com.pridator.LEAP.Base.Utils
 				return result;
 			}
 			catch (WebException w) {
+				if (w.Response != null)
+					w.Response.Close();
 				if (stream != null)
 					stream.Close();
 				if (result != null)
