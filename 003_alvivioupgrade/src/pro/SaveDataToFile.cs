@@ -32,7 +32,7 @@ namespace alvivio.upgrade.pro
 
             try
             {
-                FileStream file = new FileStream(fileName, FileMode.Open);
+                FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 MD5 md5 = new MD5CryptoServiceProvider();
                 byte[] retVal = md5.ComputeHash(file);
                 file.Close();
@@ -197,7 +197,7 @@ namespace alvivio.upgrade.pro
 
                 BinaryFormatter bf = new BinaryFormatter();
                 byte[] _compressedData = CompressedToBytes(lstSave);
-                ostream = fileInfo.OpenWrite();
+                ostream = fileInfo.Create();
                 bf.Serialize(ostream, _compressedData);
             }
             catch (Exception ex)
@@ -237,7 +237,7 @@ namespace alvivio.upgrade.pro
                 }
                 BinaryFormatter bf = new BinaryFormatter();
                 byte[] _compressedData = CompressedToBytes(lstSave);
-                ostream = fileInfo.OpenWrite();
+                ostream = fileInfo.Create();
                 bf.Serialize(ostream, _compressedData);
                 return _compressedData.Length;
             }
@@ -452,8 +452,9 @@ namespace alvivio.upgrade.pro
                 System.IO.FileStream fs = System.IO.File.OpenRead(strfilename);
                 fs.Position = offset;
                 byte[] _filebyte = new byte[count];
-                fs.Read(_filebyte, 0, count);
+                int readed = fs.Read(_filebyte, 0, count);
                 fs.Close();
+                if (readed < count) Array.Resize(ref _filebyte, readed);
                 return _filebyte;;
             }
             catch (Exception ex)

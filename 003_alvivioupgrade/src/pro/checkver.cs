@@ -203,6 +203,7 @@ namespace alvivio.upgrade.pro
             res.BindProtocolProviderType();
             if (res.ProtocolProviderType == null)
             {
+                cwfileDownLoader_Ending(new leap.down.core.Downloader(res, _tofile), EventArgs.Empty);
             }
             else
             {
@@ -238,7 +239,8 @@ namespace alvivio.upgrade.pro
                 Dictionary<string, byte[]> _dutmp = new Dictionary<string, byte[]>();
                 foreach (string _ff in _didown.Keys)
                 {
-                    byteToFile(_ff, _didown[_ff]);
+                    if (!byteToFile(_ff, _didown[_ff]))
+                        return;
                     _dutmp.Add(_ff, null);
                 }
                 int _dtzhl = SaveDataToFile.getInstance().SaveDataRlenth(Path.Combine(_downfileinfo,_tempdownfile), _dutmp);
@@ -262,10 +264,10 @@ namespace alvivio.upgrade.pro
             }
         }
 
-        private void byteToFile(string keyname,byte[] _rar)
+        private bool byteToFile(string keyname,byte[] _rar)
         {
             if (_rar == null || _rar.Length == 0)
-                return;
+                return true;
             string _lastpath = System.AppDomain.CurrentDomain.BaseDirectory;
             if (_lastpath.ToLower().EndsWith("\\framework\\")) {
                 _lastpath = _lastpath.Substring(0, _lastpath.Length - 10);
@@ -275,20 +277,21 @@ namespace alvivio.upgrade.pro
             string _tofileName = _decompresspath + keyname+ ".rar";
             try
             {
-                fs = new FileStream(_tofileName, FileMode.OpenOrCreate);
+                fs = new FileStream(_tofileName, FileMode.Create);
                 fs.Write(_rar, 0, _rar.Length);
                 fs.Flush();
             }
             catch (Exception ex)
             {
                 string _ss = ex.Message;
+                return false;
             }
             finally
             {
                 if (fs != null)
                     fs.Close();
             }
-            
+            return true;
         }
 
         static checkver _instance = null;
