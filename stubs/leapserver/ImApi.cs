@@ -112,7 +112,7 @@ namespace leapserver
             var room = new ImRoom { id = (rooms.Count + 1).ToString(), jid = jid, name = name, desc = form.ContainsKey("desc") ? form["desc"] : "" };
             room.members.Add(creator);
             rooms.Add(room);
-            return new { resultCode = 1, room.id, room.jid, room.name, room.desc, userSize = "1" };
+            return new { resultCode = 1, data = new { room.id, room.jid, room.name, room.desc, userSize = "1" } };
         }
 
         /// <summary>Stores the one file of a multipart/form-data body and answers its URL, under images or others.</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using DRALEDEX.commcs;
@@ -147,6 +148,41 @@ namespace DRALEDEX.Tests
                 Assert.Equal((int)MSGSTATE.OVERREAD, stored[1].messageState);
                 Assert.Equal((int)MSGSTATE.NONO, stored[0].messageState);
                 Assert.Equal((int)MSGSTATE.OVERREAD, message.messageState);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Serializable]
+        public class SlowSave
+        {
+            public static readonly ManualResetEvent Saving = new ManualResetEvent(false), Updated = new ManualResetEvent(false);
+            public string Name;
+            public Guid[] Filler = Enumerable.Range(0, 20).Select(i => Guid.NewGuid()).ToArray();
+            [OnSerializing]
+            void Hold(StreamingContext context) { if (Name == "old") { Saving.Set(); Updated.WaitOne(1000); } }
+        }
+
+        [Fact]
+        public void D18_data_queued_while_its_file_is_saved_is_kept_and_reads_stop_at_the_end()
+        {
+            var store = DRALEDEX.dataPro.SaveDataToFile.getInstance();
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "d18b");
+            string file = Path.Combine(folder, "mo10003.dat");
+            try
+            {
+                store.SaveData2Task(file, new SlowSave { Name = "old" });
+                var saving = new Thread(store.SaveTaskDataNow);
+                saving.Start();
+                Assert.True(SlowSave.Saving.WaitOne(5000));
+                store.SaveData2Task(file, new SlowSave { Name = "new" });
+                SlowSave.Updated.Set();
+                saving.Join();
+                store.SaveTaskDataNow();
+                Assert.Equal("new", ((SlowSave)store.GetData(file)).Name);
+
+                string raw = Path.Combine(folder, "raw.bin");
+                store.SavebyteData(raw, 0, new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 2, 3 }, store.GetFileBytePartSource(raw, 1, 5));
             }
             finally { Directory.Delete(folder, true); }
         }

@@ -120,12 +120,32 @@ namespace DRALEDEX.comm
                 myWebClient MyWebClient = new myWebClient();
                 MyWebClient.DownloadFileCompleted += new AsyncCompletedEventHandler((s, o) =>
                 {
+                    // The file this download wrote comes back in UserState, since fullPath may
+                    // already name a later download. A failed transfer raises OnFailed for a 404
+                    // and OnError otherwise.
+                    string _downfile = (string)o.UserState;
+                    if (o.Error != null)
+                    {
+                        var _response = o.Error is WebException ? ((WebException)o.Error).Response as HttpWebResponse : null;
+                        if (_response != null && _response.StatusCode == HttpStatusCode.NotFound)
+                        {
+                            if (OnFailed != null)
+                            {
+                                OnFailed();
+                            }
+                        }
+                        else if (OnError != null)
+                        {
+                            OnError();
+                        }
+                        return;
+                    }
                     // A zero-length file counts as a failed download: it is deleted and OnError is
                     // raised instead of OnFinish.
-                    System.IO.FileInfo handledResult = new System.IO.FileInfo(fullPath);//图片完成后重新读取新数据后进行判断 不然的话外面永远是进行函数步骤
+                    System.IO.FileInfo handledResult = new System.IO.FileInfo(_downfile);//图片完成后重新读取新数据后进行判断 不然的话外面永远是进行函数步骤
                     if (handledResult.Length == 0)
                     {
-                        File.Delete(fullPath);
+                        File.Delete(_downfile);
                         if (OnError != null)
                         {
                             OnError();
@@ -139,7 +159,7 @@ namespace DRALEDEX.comm
                 });
                 // These catches only see exceptions thrown while starting the download; transfer
                 // failures arrive in the completed handler.
-                MyWebClient.DownloadFileAsync(new Uri(url), fullPath);
+                MyWebClient.DownloadFileAsync(new Uri(url), fullPath, fullPath);
             }
             catch (ArgumentNullException ane)
             {

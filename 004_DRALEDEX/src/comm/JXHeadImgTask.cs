@@ -57,20 +57,26 @@ namespace DRALEDEX.comm
         {
             string uploadHeadUrl = Global.getinstinance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
             System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-            string fileMime = "application/octet-stream";
-            byte[] fileBytes = new byte[fs.Length];
-            fs.Read(fileBytes, 0, Convert.ToInt32(fs.Length));
-            CreateBytes cb = new CreateBytes();
-            ArrayList sendData = new ArrayList()
-            {
-                cb.CreateFieldData("userId",userId),
-                cb.CreateFieldData(userId,filePath,fileMime,fileBytes),
-            };
-            byte[] postData = cb.JoinBytes(sendData);
             byte[] responseData;
-            var result = cb.UploadData(uploadHeadUrl, postData, out responseData);
-            fs.Close();
-            fs.Dispose();
+            try
+            {
+                string fileMime = "application/octet-stream";
+                byte[] fileBytes = new byte[fs.Length];
+                fs.Read(fileBytes, 0, Convert.ToInt32(fs.Length));
+                CreateBytes cb = new CreateBytes();
+                ArrayList sendData = new ArrayList()
+                {
+                    cb.CreateFieldData("userId",userId),
+                    cb.CreateFieldData(userId,filePath,fileMime,fileBytes),
+                };
+                byte[] postData = cb.JoinBytes(sendData);
+                var result = cb.UploadData(uploadHeadUrl, postData, out responseData);
+            }
+            finally
+            {
+                fs.Close();
+                fs.Dispose();
+            }
 
             return responseData;
         }
@@ -82,39 +88,45 @@ namespace DRALEDEX.comm
             string uploadHeadUrl = Global.getinstinance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
 
             System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-            string fileMime = "application/octet-stream";
-            byte[] fileBytes = new byte[fs.Length];
-            fs.Read(fileBytes, 0, Convert.ToInt32(fs.Length));
-
-            CreateBytes cb = new CreateBytes();
-            ArrayList sendData = new ArrayList()
-            {
-                cb.CreateFieldData("userId",userId),
-                cb.CreateFieldData(userId,filePath,fileMime,fileBytes),
-            };
-
-            byte[] postData = cb.JoinBytes(sendData);
-            byte[] responseData;
-            WebClient client = new WebClient();
-            client.Headers.Add("Content-Type", fileMime);
-            client.Encoding = Encoding.UTF8;
-
-            if (callBackUploadDataCompleted != null)
-                client.UploadDataCompleted += callBackUploadDataCompleted;
-
             try
             {
-                client.UploadDataAsync(new Uri(uploadHeadUrl), "POST", postData);
-            }
-            catch (WebException webEx)
-            {
+                string fileMime = "application/octet-stream";
+                byte[] fileBytes = new byte[fs.Length];
+                fs.Read(fileBytes, 0, Convert.ToInt32(fs.Length));
 
-                Stream stream = webEx.Response.GetResponseStream();
-                responseData = new byte[webEx.Response.ContentLength];
-                stream.Read(responseData, 0, responseData.Length);
+                CreateBytes cb = new CreateBytes();
+                ArrayList sendData = new ArrayList()
+                {
+                    cb.CreateFieldData("userId",userId),
+                    cb.CreateFieldData(userId,filePath,fileMime,fileBytes),
+                };
+
+                byte[] postData = cb.JoinBytes(sendData);
+                byte[] responseData;
+                WebClient client = new WebClient();
+                client.Headers.Add("Content-Type", cb.ContentType);
+                client.Encoding = Encoding.UTF8;
+
+                if (callBackUploadDataCompleted != null)
+                    client.UploadDataCompleted += callBackUploadDataCompleted;
+
+                try
+                {
+                    client.UploadDataAsync(new Uri(uploadHeadUrl), "POST", postData);
+                }
+                catch (WebException webEx)
+                {
+
+                    Stream stream = webEx.Response.GetResponseStream();
+                    responseData = new byte[webEx.Response.ContentLength];
+                    stream.Read(responseData, 0, responseData.Length);
+                }
             }
-            fs.Close();
-            fs.Dispose();
+            finally
+            {
+                fs.Close();
+                fs.Dispose();
+            }
             #endregion
         }
 

@@ -142,7 +142,7 @@ namespace DRALEDEX.comm
                 // The list stays open when focus moves into it, for example on a click there.
                 if (_Child.IsFocused)
                     return;
-                IsOpen = false;
+                endIntellisense();
             }
         }
         private void associatedObject_KeyDown(object sender, KeyEventArgs e)
@@ -259,9 +259,9 @@ namespace DRALEDEX.comm
             var t = _insertStart.GetNextContextPosition(LogicalDirection.Backward);
             Global.getinstinance().DebuggerInfo(t.GetTextInRun(LogicalDirection.Backward));
             _insertEnd = this.AssociatedObject.CaretPosition;
-            // The span runs from the context position before the recorded start up to the current
+            // The span runs from the recorded start, where the "@" was typed, up to the current
             // caret, and it is cleared before any name goes in.
-            this.AssociatedObject.Selection.Select(_insertStart.GetNextContextPosition(LogicalDirection.Backward), _insertEnd);
+            this.AssociatedObject.Selection.Select(_insertStart, _insertEnd);
             System.Diagnostics.Debug.WriteLine("this.AssociatedObject.Selection.Text:" + this.AssociatedObject.Selection.Text);
 
             this.AssociatedObject.Selection.Text = string.Empty;
@@ -298,6 +298,7 @@ namespace DRALEDEX.comm
             this.AssociatedObject.PreviewKeyDown -= associatedObject_KeyDown;
             this.AssociatedObject.LostFocus -= associatedObject_LostFocus;
             this.AssociatedObject.PreviewKeyUp -= associatedObject_PreviewKeyUp;
+            this.AssociatedObject.PreviewTextInput -= AssociatedObject_PreviewTextInput;
 
             // This also removes the main-window Closing handler added when the list opened.
             endIntellisense();

@@ -258,7 +258,11 @@ namespace DRALEDEX.commcs
                 {
                     leapuser _localuser=dataInfos.getinstance().getuserFromUsername(this._leapusername,this._leapuserpass);
                     if (_localuser != null) {
-                        this.UserLogin(_localuser.Userid, "123456", "0", "0");
+                        this.UserLogin(_localuser.Userid, this.Password, "0", "0");
+                    }
+                    else if (this.onleaploginOver != null)
+                    {
+                        this.onleaploginOver(_success, _errorinfo, _user);
                     }
                 }
                 else { 
@@ -310,6 +314,8 @@ namespace DRALEDEX.commcs
                 catch (Exception ex)
                 {
                     LogHelper.log.Error("接收到登录信息时转json失败");
+                    if (this.onleaploginOver != null)
+                        this.onleaploginOver(false, "leapservererror", null);
                 }
             };
 
@@ -328,9 +334,9 @@ namespace DRALEDEX.commcs
                     _xmpp.CloseAll();
                 }
                 leapisipprovider.getinstance().Logout();
-                dataInfos.getinstance().saveLogoutUser();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { LogHelper.log.Error(ex.Message, ex); }
+            dataInfos.getinstance().saveLogoutUser();
         }
         /// <summary>
         /// 打开XMPP连接
@@ -339,6 +345,7 @@ namespace DRALEDEX.commcs
             try {
                 string server = ConfigData.data.xMPPHost;
                 string username = _MyAccount.userId;
+                if (_xmpp != null) _xmpp.CloseAll();
                 _xmpp = new XmppManager();
                 _xmpp.XmppCon.Server = server;
                 _xmpp.XmppCon.Username = username;
@@ -367,6 +374,7 @@ namespace DRALEDEX.commcs
             {
                 string server = ConfigData.data.xMPPHost;
                 string username = curruser.data.userId;
+                if (_xmpp != null) _xmpp.CloseAll();
                 _xmpp = new XmppManager();
                 _xmpp.XmppCon.Server = server;
                 _xmpp.XmppCon.Username = username;
@@ -481,12 +489,18 @@ namespace DRALEDEX.commcs
         public event groupCreateOrUpdateOver ongroupCreateOrUpdateOver;
         private void CreateGroupComplete(object sender, UploadDataCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                if (this.ongroupCreateOrUpdateOver != null)
+                    this.ongroupCreateOrUpdateOver(false, e.Error.Message);
+                return;
+            }
             string _restul = Encoding.UTF8.GetString(e.Result);
             JsonClass<Room> result = JsonConvert.DeserializeObject<JsonClass<Room>>(_restul);
             //resultCode:0:失败，1，成功
             if (result.resultCode == 1)
             {
-                Room newRoom = JsonConvert.DeserializeObject<Room>(_restul);
+                Room newRoom = result.data;
                 Roomfile group = ((HttpClient)sender).Tag as Roomfile;
                 Task.Run(() => {
                     Roomfile _addroomfile = new Roomfile(newRoom);
@@ -513,6 +527,12 @@ namespace DRALEDEX.commcs
                     cli.Tag = group;
                     cli.UploadDataCompleted += (object s, UploadDataCompletedEventArgs res) =>
                     {
+                        if (res.Error != null)
+                        {
+                            if (this.ongroupCreateOrUpdateOver != null)
+                                this.ongroupCreateOrUpdateOver(false, res.Error.Message);
+                            return;
+                        }
                         string _string = Encoding.UTF8.GetString(res.Result);
                         Roomfile gup = ((HttpClient)s).Tag as Roomfile;
                         JsonBase _base = JsonConvert.DeserializeObject<JsonBase>(_string);
@@ -570,6 +590,7 @@ namespace DRALEDEX.commcs
                client.Headers.Add("ContentLength", bPosts.Length.ToString());
                client.UploadDataCompleted += (object sen, UploadDataCompletedEventArgs res) =>
                {
+                   if (res.Error != null) return;
                    RtnRoomDetial _roomdetial = (RtnRoomDetial)JsonConvert.DeserializeObject(System.Text.Encoding.UTF8.GetString(res.Result), typeof(RtnRoomDetial));
                    Roomfile _room = new Roomfile()
                    {
@@ -606,7 +627,7 @@ namespace DRALEDEX.commcs
                 HttpClient _client1 = GetMyRooms();
                 UploadDataCompletedEventHandler _eve = new UploadDataCompletedEventHandler((object sender, UploadDataCompletedEventArgs e) =>
                 {
-                    RtnRooms restultObj = JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result));
+                    RtnRooms restultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
                     if (restultObj != null)
                     {
                         if (restultObj.data != null && restultObj.data.Count > 0)
@@ -619,7 +640,7 @@ namespace DRALEDEX.commcs
                 _client1.SetComleteEvent(_eve);
                 _client.SetComleteEvent((object sender, UploadDataCompletedEventArgs e) =>
                 {
-                    RtnRooms restultObj = JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result));
+                    RtnRooms restultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
                     if (restultObj != null && restultObj.data != null && restultObj.data.Count > 0)
                         dataInfos.getinstance().saveroom(restultObj.data);
                 });
@@ -664,6 +685,7 @@ namespace DRALEDEX.commcs
                 client.Headers.Add("ContentLength", bPosts.Length.ToString());
                 client.UploadDataCompleted += (object sen, UploadDataCompletedEventArgs res) =>
                 {
+                    if (res.Error != null) return;
                     RtnRoomMemberList listmem = JsonConvert.DeserializeObject<RtnRoomMemberList>(Encoding.UTF8.GetString(res.Result));
                     dataInfos.getinstance().updateRoomInfo(jid, listmem);
                 };
@@ -757,6 +779,7 @@ namespace DRALEDEX.commcs
             client.Tag = msg;
             client.UploadFileCompleted += (object s, UploadFileCompletedEventArgs o) =>
             {
+                if (o.Error != null) return;
                 byte[] result = o.Result;
                 rtnFileinfo _finfo = (rtnFileinfo)JsonConvert.DeserializeObject(Encoding.UTF8.GetString(result), typeof(rtnFileinfo));
                 Messageobject _msg1 = (s as HttpClient).Tag as Messageobject;
@@ -823,6 +846,7 @@ namespace DRALEDEX.commcs
             client.Tag = _msg;
             client.UploadFileCompleted += (object s, UploadFileCompletedEventArgs o) =>
             {
+                if (o.Error != null) return;
                 byte[] result = o.Result;
                 rtnFileinfo _finfo = (rtnFileinfo)JsonConvert.DeserializeObject(Encoding.UTF8.GetString(result), typeof(rtnFileinfo));
                 Messageobject _msg1 = (s as HttpClient).Tag as Messageobject;

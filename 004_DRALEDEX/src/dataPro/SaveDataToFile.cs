@@ -113,10 +113,12 @@ namespace DRALEDEX.dataPro
         {
             try
             {
-                FileStream file = new FileStream(fileName, FileMode.Open);
-                System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-                byte[] retVal = md5.ComputeHash(file);
-                file.Close();
+                byte[] retVal;
+                using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+                    retVal = md5.ComputeHash(file);
+                }
 
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < retVal.Length; i++)
@@ -347,7 +349,7 @@ namespace DRALEDEX.dataPro
                     lstdircreate[i].Create();
                 }
                 //写到文件中
-                st = fileinfo.OpenWrite();
+                st = fileinfo.Create();
                 BinaryFormatter bFormatter = new BinaryFormatter();
                 byte[] b = CompressedToBytes(_filedata.SaveData);
                 bFormatter.Serialize(st, b);
@@ -373,15 +375,20 @@ namespace DRALEDEX.dataPro
         {
             try
             {
-                if (this._disavetask.ContainsKey(filename))
+                // Under the lock the timer's save runs either wholly before or after this, so it
+                // never marks the new data saved or enumerates while a task is added.
+                lock (this._disavetask)
                 {
-                    this._disavetask[filename].SaveData = lstSave;
-                    this._disavetask[filename].Saveover = false;
-                    
-                }
-                else
-                {
-                    this._disavetask.Add(filename, new savefiletask() { Filename = filename, Dtsavetime = DateTime.Now, SaveData = lstSave, Saveover = false });
+                    if (this._disavetask.ContainsKey(filename))
+                    {
+                        this._disavetask[filename].SaveData = lstSave;
+                        this._disavetask[filename].Saveover = false;
+
+                    }
+                    else
+                    {
+                        this._disavetask.Add(filename, new savefiletask() { Filename = filename, Dtsavetime = DateTime.Now, SaveData = lstSave, Saveover = false });
+                    }
                 }
                 if (this.saveNotice.Enabled == false)
                 {
@@ -411,7 +418,7 @@ namespace DRALEDEX.dataPro
                     lstdircreate[i].Create();
                 }
                 //写到文件中
-                st = fileinfo.OpenWrite();
+                st = fileinfo.Create();
                 BinaryFormatter bFormatter = new BinaryFormatter();
                 byte[] b = CompressedToBytes(lstSave);
                 bFormatter.Serialize(st, b);
@@ -630,8 +637,9 @@ namespace DRALEDEX.dataPro
                 System.IO.FileStream infile = System.IO.File.OpenRead(strfilename);
                 infile.Position = offset;
                 byte[] barry = new byte[count];
-                infile.Read(barry, 0, count);
+                int readed = infile.Read(barry, 0, count);
                 infile.Close();
+                if (readed < count) Array.Resize(ref barry, readed);
                 return barry;
             }
             catch (Exception ex)

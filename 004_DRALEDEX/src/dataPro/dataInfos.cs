@@ -74,7 +74,7 @@ namespace DRALEDEX.dataPro
                 {
                     lstcreatefolder[i].Create();
                 }
-                using (FileStream writer = new FileStream(_controldatafile, FileMode.OpenOrCreate))
+                using (FileStream writer = new FileStream(_controldatafile, FileMode.Create))
                 {
                     XamlWriter.Save(_control, writer);
                 }
@@ -354,7 +354,9 @@ namespace DRALEDEX.dataPro
                         // The download is re-encoded as PNG bytes and stored inside the header
                         // file. The temp image is disposed before File.Delete, which releases the
                         // lock that Image.FromFile keeps on the file.
-                        System.Drawing.Image _filedatas = System.Drawing.Image.FromFile(_filetemps);
+                        System.Drawing.Image _filedatas = null;
+                        try { _filedatas = System.Drawing.Image.FromFile(_filetemps); }
+                        catch { try { File.Delete(_filetemps); } catch { } }
                         if (_filedatas != null)
                         {
                             try
@@ -373,7 +375,7 @@ namespace DRALEDEX.dataPro
                                 addImages(_myheader);
                                 File.Delete(_filetemps);
                             }
-                            catch { }
+                            catch { if (_filedatas != null) _filedatas.Dispose(); }
                         }
                       }
                     });
@@ -588,7 +590,7 @@ namespace DRALEDEX.dataPro
                     _diroom.Remove(_jid);
                     for (int i = 0; i < _lstgroup.Count; i++)
                     {
-                        if(_lstgroup[i].jid.Equals(_jid)){
+                        if(_jid.Equals(_lstgroup[i].jid)){
                             _lstgroup.RemoveAt(i);
                             break;
                         }
@@ -602,7 +604,7 @@ namespace DRALEDEX.dataPro
                     _dimyroom.Remove(_jid);
                     for (int i = 0; i < _lstmygroup.Count; i++)
                     {
-                        if (_lstmygroup[i].jid.Equals(_jid))
+                        if (_jid.Equals(_lstmygroup[i].jid))
                         {
                             _lstmygroup.RemoveAt(i);
                             break;
@@ -796,6 +798,7 @@ namespace DRALEDEX.dataPro
                                 if (!string.IsNullOrEmpty(_newjid))
                                 {
                                     _lstfriend[i].Jid = _newjid;
+                                    _di_jid_friend[_newjid] = _lstfriend[i];
                                     _isupdatefriend = true;
                                     if (_jid.Equals(_newjid))
                                     {
@@ -961,6 +964,7 @@ namespace DRALEDEX.dataPro
                 string _jid = DRALEDEX.commcs.leapisipprovider.getinstance().app_registIMUser(_userid);
                 if (string.IsNullOrEmpty(_jid)) return new PR<string>();
                 _difriend[_id].Jid = _jid;
+                _di_jid_friend[_jid] = _difriend[_id];
                 string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_filefriends, Lstfriend);
                 return new PR<string>() { Successflag = true, Result = _jid };
@@ -1252,6 +1256,7 @@ namespace DRALEDEX.dataPro
                     {                        
                         _oldfile = string.Format(_filemessageold, Global.getinstinance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
                         _lstathisold.AddRange(_tempold);
+                        _diJidOldFile[_jid] = new FileInfo(_oldfile);
                     }
                     else
                     {
@@ -1282,6 +1287,10 @@ namespace DRALEDEX.dataPro
                             {
                                 _lstathisold.AddRange(_tempold);
                             }
+                        }
+                        else
+                        {
+                            _lstathisold.AddRange(_tempold);
                         }
 
                     }

@@ -43,8 +43,10 @@ namespace DRALEDEX.imbo
         public string resultMsg;
     }
 
+    /// <summary>An answer whose payload is in data.</summary>
     public class JsonClass<T> : JsonBase
     {
+        public T data;
     }
 
     /// <summary>A stored avatar.</summary>

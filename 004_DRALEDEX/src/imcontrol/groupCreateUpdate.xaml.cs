@@ -24,7 +24,8 @@ namespace DRALEDEX.imcontrol
     {
         /// <summary>
         /// Set this through Roominfo before calling init(). When it is null, OK creates a new
-        /// group. Otherwise init() fills the form and ticks the members from it.
+        /// group. Otherwise init() fills the form and ticks the members from it, and OK updates the
+        /// room's members.
         /// </summary>
         private Roomfile _roominfo = null;
      
@@ -147,10 +148,11 @@ namespace DRALEDEX.imcontrol
             {
                 if (_roominfo == null)
                 {
-                    _roominfo = new Roomfile();
-                    _roominfo.name = groupName;
-                    _roominfo.desc = groupContext;
-                    _roominfo.members = new ObservableCollection<DataOfRoomMemberfile>();
+                    // The new room is not kept in _roominfo, so OK after a failed create tries again.
+                    Roomfile _newroom = new Roomfile();
+                    _newroom.name = groupName;
+                    _newroom.desc = groupContext;
+                    _newroom.members = new ObservableCollection<DataOfRoomMemberfile>();
                     for (int i = 0; i < _selectUsers.Count; i++)
                     {
                         DataOfRoomMemberfile _m = new DataOfRoomMemberfile();
@@ -158,10 +160,21 @@ namespace DRALEDEX.imcontrol
                         // empty, so userId always has a value here.
                         _m.userId = _selectUsers[i].Jid;
                         _m.nickname = _selectUsers[i].Name;
-                        _roominfo.members.Add(_m);
+                        _newroom.members.Add(_m);
                     }
-                    Global.getinstinance().CreateGroup(_roominfo);
-                }                
+                    Global.getinstinance().CreateGroup(_newroom);
+                }
+                else
+                {
+                    // An existing room gets the ticked people as its members.
+                    List<string> _members = _selectUsers.Select(u => u.Jid).ToList();
+                    HttpClient _client = Global.getinstinance().UpdateCreateGroup(_roominfo.id, _members);
+                    _client.UploadDataCompleted += (s, res) =>
+                    {
+                        JsonBase _base = res.Error == null ? Newtonsoft.Json.JsonConvert.DeserializeObject<JsonBase>(System.Text.Encoding.UTF8.GetString(res.Result)) : null;
+                        GroupCreateUpdate_ongroupCreateOrUpdateOver(_base != null && _base.resultCode == 1, _base != null ? _base.resultMsg : res.Error.Message);
+                    };
+                }
             }
         }
 
@@ -187,8 +200,8 @@ namespace DRALEDEX.imcontrol
 
     /// <summary>
     /// Process-wide singleton holding the department tree. It is built once from dataInfos' friend
-    /// list. It is shared by every groupCreateUpdate window, including the tick state, so ticks
-    /// left by one window are still there in the next.
+    /// list. It is shared by every groupCreateUpdate window; each window's init clears the ticks
+    /// that an earlier window left.
     /// </summary>
     public class groupTreeInfo
     {
@@ -205,8 +218,9 @@ namespace DRALEDEX.imcontrol
             return _instance;
         }
         /// <summary>
-        /// The tree is only built when this overload creates the instance. If the parameterless
-        /// getinstance runs first, the instance stays empty and the style is never set.
+        /// The tree is only built when this overload creates the instance; a later call clears the
+        /// ticks. If the parameterless getinstance runs first, the instance stays empty and the
+        /// style is never set.
         /// </summary>
         public static groupTreeInfo getinstance(object _resourcenode)
         {
@@ -216,6 +230,7 @@ namespace DRALEDEX.imcontrol
                 _instance.StyleItem = _resourcenode;
                 _instance.init();
             }
+            else _instance.init();
             return _instance;
         }
         private void init()

@@ -35,6 +35,7 @@ namespace DRALEDEX.imcontrol
             KindsListBox.Visibility = System.Windows.Visibility.Visible;
             roominfo = _roominfo;
             groupname.Text = _roominfo.name;
+            groupdesc.Text = "";
             if (!string.IsNullOrEmpty(_roominfo.desc))
             {
                 groupdesc.Text = _roominfo.desc;
@@ -45,7 +46,8 @@ namespace DRALEDEX.imcontrol
                 web.UploadDataCompleted += delegate(object sen, UploadDataCompletedEventArgs res)
                 {
                     // Once the request completes, the room is re-read by jid from the shared data
-                    // store and the pages are built from that copy.
+                    // store and the pages are built from that copy, unless another room is shown by now.
+                    if (roominfo == null || roominfo.jid != _roominfo.jid) return;
                     roominfo = dataInfos.getinstance().getSingleRoomFile(_roominfo.jid);
                     initm();
                 };

@@ -141,7 +141,9 @@ namespace DRALEDEX.imcontrol
         /// </summary>
         public void existprocess()
         {
-            // Must detach exactly the handlers attached in initinfo.
+            // Must detach the handlers attached in initinfo, and the search handler that
+            // txtsearch_TextChanged attaches.
+            dataInfos.getinstance().onsearchover -= Mainpanel_onsearchover;
             Global.getinstinance().onmessageStateAlter -= Mainpanel_onmessageStateAlter;
             Global.getinstinance().onnewmessage -= Mainpanel_onnewmessage;
             Global.getinstinance().onuserloginstateChange -= Mainpanel_onuserloginstateChange;
@@ -316,7 +318,7 @@ namespace DRALEDEX.imcontrol
                     _ms.Visibility = System.Windows.Visibility.Collapsed;
                     messageinfo.Children.Add(_ms);
 
-                    return _ms.existMessageid(_msg.jid);
+                    return _ms.existMessageid(_msg.messageId);
                 }
             }
         }
@@ -750,11 +752,13 @@ namespace DRALEDEX.imcontrol
                         _gmember.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     _personinfo.Visibility = System.Windows.Visibility.Visible;
+                    cdetailinfos.IsRightDrawerOpen = true;
                 }
             }
             else
             {
-                _gmember.KindsListBox.Visibility = Visibility.Collapsed;
+                if (null != _gmember)
+                    _gmember.KindsListBox.Visibility = Visibility.Collapsed;
                 cdetailinfos.IsRightDrawerOpen = false;
             }
         }

@@ -1291,7 +1291,7 @@ namespace DRALEDEX.imcontrol
         }
 
         /// <summary>
-        /// Pasted files each become their own paragraph holding a hyperlink tagged "file" that
+        /// Pasted files (folders are skipped) each become their own paragraph holding a hyperlink tagged "file" that
         /// shows the last path segment. createMRTBContent later turns these into file or image
         /// messages. Other clipboard content uses the normal paste. Handled stops the built-in
         /// paste from running a second time.
@@ -1303,6 +1303,8 @@ namespace DRALEDEX.imcontrol
                 for (int i = 0; i < Clipboard.GetFileDropList().Count; i++)
                 {
                     string _tempst = Clipboard.GetFileDropList()[i];
+                    // A folder is not a file that can be sent, so it is left out.
+                    if (!File.Exists(_tempst)) continue;
                     string[] _tempstArray = _tempst.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
 
                     Paragraph _tempparagraph = new Paragraph();

@@ -77,8 +77,15 @@ namespace DRALEDEX.dataPro.searchPro
 
         private void _single_onsearchover()
         {
-            this._pro.Add(1);
-            if (this._pro.Count == this._lstpro.Count)
+            // Workers finish on their own threads: each is counted under the lock, and only the
+            // last one merges and reports.
+            bool _islast;
+            lock (this._pro)
+            {
+                this._pro.Add(1);
+                _islast = this._pro.Count == this._lstpro.Count;
+            }
+            if (_islast)
             {
                 for (int j = 0; j < _lstpro.Count; j++)
                 {
@@ -142,7 +149,10 @@ namespace DRALEDEX.dataPro.searchPro
             {
                 this._lstpro[i].Isstop = true;
                 this._lstpro[i].Overdata = new Dictionary<string, int>();
+                this._lstpro[i].onsearchover -= new searchsingle.searchover(_single_onsearchover);
             }
+            // The next search makes new workers, with its own filter, over the friends of that moment.
+            this._lstpro.Clear();
         }
     }
 }

@@ -287,8 +287,12 @@ namespace DRALEDEX.imcontrol.msginfo
         #region 最大 小化 缩放 回转
         private void btn_min_Click(object sender, RoutedEventArgs e)
         {
-            // Fixed steps of 0.1, with no lower limit like the wheel's 0.3 check.
+            // Fixed steps of 0.1, stopping below 0.3 like the wheel.
             double num1 = -0.1;
+            if (sfr.ScaleX < 0.3 && sfr.ScaleY < 0.3)
+            {
+                return;
+            }
             sfr.CenterX = img.ActualWidth / 2;
             sfr.CenterY = img.ActualHeight / 2;
             sfr.ScaleX += num1;
@@ -377,7 +381,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (WindowState == WindowState.Maximized)
+            if (WindowState == WindowState.Maximized && img.Source != null)
             {
                 // When maximized, the image is pinned to its source size in device-independent
                 // units instead of being stretched to fill the window.
