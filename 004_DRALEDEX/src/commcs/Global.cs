@@ -525,37 +525,43 @@ namespace DRALEDEX.commcs
                 }
                     HttpClient cli = this.UpdateCreateGroup(newRoom.id, members);
                     cli.Tag = group;
-                    cli.UploadDataCompleted += (object s, UploadDataCompletedEventArgs res) =>
-                    {
-                        if (res.Error != null)
-                        {
-                            if (this.ongroupCreateOrUpdateOver != null)
-                                this.ongroupCreateOrUpdateOver(false, res.Error.Message);
-                            return;
-                        }
-                        string _string = Encoding.UTF8.GetString(res.Result);
-                        Roomfile gup = ((HttpClient)s).Tag as Roomfile;
-                        JsonBase _base = JsonConvert.DeserializeObject<JsonBase>(_string);
-                        if (_base.resultCode == 1)
-                        {
-                            if (this.ongroupCreateOrUpdateOver != null)
-                            {
-                                this.ongroupCreateOrUpdateOver(true, "");
-                            }
-                        }
-                        else
-                        {
-                            if (this.ongroupCreateOrUpdateOver!=null)
-                            {
-                                this.ongroupCreateOrUpdateOver(false, _base.resultMsg);
-                            }
-                        }
-                    };
+                    cli.UploadDataCompleted += UpdateGroupComplete;
             }
             else {
                 if (this.ongroupCreateOrUpdateOver != null)
                 {
                     this.ongroupCreateOrUpdateOver(false, result.resultMsg);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reports the answer of room/member/update through ongroupCreateOrUpdateOver, for a room
+        /// just created and for an existing room whose members are updated.
+        /// </summary>
+        public void UpdateGroupComplete(object s, UploadDataCompletedEventArgs res)
+        {
+            if (res.Error != null)
+            {
+                if (this.ongroupCreateOrUpdateOver != null)
+                    this.ongroupCreateOrUpdateOver(false, res.Error.Message);
+                return;
+            }
+            string _string = Encoding.UTF8.GetString(res.Result);
+            Roomfile gup = ((HttpClient)s).Tag as Roomfile;
+            JsonBase _base = JsonConvert.DeserializeObject<JsonBase>(_string);
+            if (_base.resultCode == 1)
+            {
+                if (this.ongroupCreateOrUpdateOver != null)
+                {
+                    this.ongroupCreateOrUpdateOver(true, "");
+                }
+            }
+            else
+            {
+                if (this.ongroupCreateOrUpdateOver!=null)
+                {
+                    this.ongroupCreateOrUpdateOver(false, _base.resultMsg);
                 }
             }
         }

@@ -169,11 +169,7 @@ namespace DRALEDEX.imcontrol
                     // An existing room gets the ticked people as its members.
                     List<string> _members = _selectUsers.Select(u => u.Jid).ToList();
                     HttpClient _client = Global.getinstinance().UpdateCreateGroup(_roominfo.id, _members);
-                    _client.UploadDataCompleted += (s, res) =>
-                    {
-                        JsonBase _base = res.Error == null ? Newtonsoft.Json.JsonConvert.DeserializeObject<JsonBase>(System.Text.Encoding.UTF8.GetString(res.Result)) : null;
-                        GroupCreateUpdate_ongroupCreateOrUpdateOver(_base != null && _base.resultCode == 1, _base != null ? _base.resultMsg : res.Error.Message);
-                    };
+                    _client.UploadDataCompleted += Global.getinstinance().UpdateGroupComplete;
                 }
             }
         }

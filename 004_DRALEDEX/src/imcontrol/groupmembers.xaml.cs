@@ -46,7 +46,8 @@ namespace DRALEDEX.imcontrol
                 web.UploadDataCompleted += delegate(object sen, UploadDataCompletedEventArgs res)
                 {
                     // Once the request completes, the room is re-read by jid from the shared data
-                    // store and the pages are built from that copy, unless another room is shown by now.
+                    // store and the pages are built from that copy, unless another room is shown by
+                    // now.
                     if (roominfo == null || roominfo.jid != _roominfo.jid) return;
                     roominfo = dataInfos.getinstance().getSingleRoomFile(_roominfo.jid);
                     initm();

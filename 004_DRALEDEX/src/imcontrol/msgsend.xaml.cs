@@ -1291,9 +1291,9 @@ namespace DRALEDEX.imcontrol
         }
 
         /// <summary>
-        /// Pasted files (folders are skipped) each become their own paragraph holding a hyperlink tagged "file" that
-        /// shows the last path segment. createMRTBContent later turns these into file or image
-        /// messages. Other clipboard content uses the normal paste. Handled stops the built-in
+        /// Pasted files (folders are skipped) each become their own paragraph holding a hyperlink
+        /// tagged "file" that shows the last path segment. createMRTBContent later turns these into
+        /// file or image messages. Other clipboard content uses the normal paste. Handled stops the built-in
         /// paste from running a second time.
         /// </summary>
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
