@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Collections;
 using Newtonsoft.Json;
-using Object= System.Object;
 
 namespace LEAPClient
 {
@@ -123,7 +122,7 @@ namespace LEAPClient
             header = readByte();
             if (header == -1)
             {
-                isOver();
+                setOver();
                 return false;
             }
             else return readHeader(header);
@@ -135,7 +134,7 @@ namespace LEAPClient
             int i= read(input, ints, 1);
             if (i < 1)
             {
-                isOver();
+                setOver();
                 return -1;
             }else
                 return ints[0];
@@ -149,7 +148,7 @@ namespace LEAPClient
         {
             if (length < 0) // protocol error
             {
-                isOver();
+                setOver();
                 return new byte[0]; // don't throw exception
             }
             byte[] cs;
@@ -178,7 +177,7 @@ namespace LEAPClient
             }
             if (readed < length) //数据流不完整,out of bound exception 
             {
-                isOver();
+                setOver();
                 return cs; // don't throw exception
             }
             else
@@ -208,7 +207,7 @@ namespace LEAPClient
         /// <summary>
         /// Sticky end state: after this, readHeader always returns false.
         /// </summary>
-        void isOver()
+        void setOver()
         {
             _hasNext = false;
             _hasNextArrayEntry = false;
@@ -302,21 +301,20 @@ namespace LEAPClient
             
                 // An untyped request is returned as the raw string.
                 if (cls == typeof(Object)) cls = typeof(String);
-                int uuu=readInt();
+                int len=readInt();
 
-                if (uuu == 0)
+                if (len == 0)
                 {
                     return getNullValue(cls);
                 }
                
-                byte[] cs = (byte[])readBytes(uuu);
-                if (cls == typeof(byte[])|| cls == typeof(Byte[])) return cs;
-                if (cls == typeof(byte) || cls == typeof(Byte)) return cs[0];
+                byte[] cs = readBytes(len);
+                if (cls == typeof(byte[])) return cs;
+                if (cls == typeof(byte)) return cs[0];
            
-                String txt = null;
-                txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
+                String txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
            
-                if (cls == typeof(String) || cls == typeof(string)) return txt;
+                if (cls == typeof(String)) return txt;
             
                 return  JsonConvert.DeserializeObject(txt,cls);
             }
@@ -365,14 +363,13 @@ namespace LEAPClient
                             }
                             else
                             {
-                            byte[] cs = (byte[])readBytes(len);
-                            if (clsn == typeof(byte[])|| clsn == typeof(Byte[])) li.Add(cs);
+                            byte[] cs = readBytes(len);
+                            if (clsn == typeof(byte[])) li.Add(cs);
                             else
                             {
-                                String txt = null;
-                                txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
+                                String txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
                             
-                                if (clsn == typeof(String) || clsn == typeof(string))
+                                if (clsn == typeof(String))
                                     li.Add(txt);
                                 else 
                                     li.Add(JsonConvert.DeserializeObject(txt,clsn));
@@ -458,16 +455,15 @@ namespace LEAPClient
                             }
                             else
                             {
-                            byte[] cs = (byte[])readBytes(len);
+                            byte[] cs = readBytes(len);
                             Object obj = null;
-                            if (cls == typeof(byte[]) || cls == typeof(byte[])) obj=cs;
-                            else if (cls == typeof(byte) || cls == typeof(Byte)) obj= cs[0];
+                            if (cls == typeof(byte[])) obj=cs;
+                            else if (cls == typeof(byte)) obj= cs[0];
                             else
                             {
-                                String txt = null;
-                                txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
+                                String txt = UTF8Encoding.UTF8.GetString(cs,0,cs.Length);
 
-                                if (cls == typeof(String) || cls == typeof(string))
+                                if (cls == typeof(String))
                                     obj= txt;
                                 else
                                     obj=JsonConvert.DeserializeObject(txt,cls);
