@@ -4,11 +4,11 @@ using System.Collections;
 namespace LEAPClient
 {
     /// <summary>
-    /// sers is never filled in this code, so every non-null value gets ObjectSerializer.
+    /// serializers is never filled in this code, so every non-null value gets ObjectSerializer.
     /// </summary>
     public  class SerializerFactory
     {
-        static Hashtable sers = new Hashtable();
+        static Hashtable serializers = new Hashtable();
         static ISerializer nullSerializer;
         static ISerializer defaultSerializer;
 	
@@ -23,9 +23,9 @@ namespace LEAPClient
             if(obj==null){return nullSerializer;}
             // The lookup key is the short type name, so types from different namespaces that share
             // a name would collide.
-            if (sers.ContainsKey(obj.GetType().Name))
+            if (serializers.ContainsKey(obj.GetType().Name))
             {
-                return sers[obj.GetType().Name] as ISerializer;
+                return serializers[obj.GetType().Name] as ISerializer;
             }
             return defaultSerializer;
         }

@@ -1,5 +1,4 @@
 using System;
-using com.pridator.LEAP.Base.Service;
 namespace com.pridator.LEAP.Base.Objects
 {
     /// <summary>
@@ -212,12 +211,7 @@ namespace com.pridator.LEAP.Base.Objects
 
         public string GetCellValue(int rowIndex, int cellIndex)
         {
-            string v = GetCell(rowIndex, cellIndex);
-            if (v == null)
-            {
-                return null;
-            }
-            return v;
+            return GetCell(rowIndex, cellIndex);
         }
 
         public string GetCellValue(int rowIndex, string metadataName)
@@ -320,9 +314,9 @@ namespace com.pridator.LEAP.Base.Objects
             return beginNum;
         }
 
-        public void setBeginNum(int beganNum)
+        public void setBeginNum(int beginNum)
         {
-            beginNum = beganNum;
+            this.beginNum = beginNum;
         }
 
         public int getEndNum()

@@ -339,7 +339,7 @@ namespace com.pridator.LEAP.Base.Objects
             return addParameter(name, toString(value), 11, 0);
         }
 		
-		private static void checkParamaterName(String name)
+		private static void checkParameterName(String name)
 		{
 			if (name.IndexOf("--") > -1 || name.IndexOf("/*") > - 1 || name.IndexOf("//") > -1)
 				throw (new Exception("SearchParameter's parameter name is not support [" + name + "]"));
@@ -353,7 +353,7 @@ namespace com.pridator.LEAP.Base.Objects
         {
             if (par == null)
                 return null;
-            checkParamaterName(par.getName());
+            checkParameterName(par.getName());
             if (parameters == null)
             {
                 parameters = new QueryParameter[1];
@@ -386,7 +386,7 @@ namespace com.pridator.LEAP.Base.Objects
             // A null name is ignored and returns null rather than throwing.
             if (name == null)
                 return null;
-            checkParamaterName(name);
+            checkParameterName(name);
             // Lower-cased after the check; getParameter lower-cases both sides, so lookup is
             // case-insensitive.
             name = name.ToLower().Trim();
@@ -431,10 +431,7 @@ namespace com.pridator.LEAP.Base.Objects
 		{
 			if (name == null)
 				return;
-			if (name == null)
-				name = "";
-			else
-				name = name.ToLower().Trim();
+			name = name.ToLower().Trim();
 			if (logic == null)
 				logic = 1;
 			if (logic != 2)
@@ -498,8 +495,7 @@ namespace com.pridator.LEAP.Base.Objects
         {
 			if (order != null)
 			{
-			    order = order.ToLower().Trim();
-				this.order = order.ToLower();
+				this.order = order.ToLower().Trim();
 			}
             else
 				this.order = null;

@@ -13,7 +13,7 @@ namespace com.pridator.LEAP.Base.Utils
 	{
         private Stream stream;
         private HttpWebResponse response;
-        public static int STATUS_SUCESS = 200;
+        public static int STATUS_SUCCESS = 200;
 
 		private String charSet = "UTF-8";
 		
@@ -111,7 +111,7 @@ namespace com.pridator.LEAP.Base.Utils
 				int DEFAULT_BYTE_LENGTH = 1024;
 				byte[] buffer = new byte[DEFAULT_BYTE_LENGTH];
 				int readed = - 1;
-				int totle = 0;
+				int total = 0;
 				data.Position = 0;
 				// Read returns 0 at end of stream, never -1, so the extra ReadByte call is what
 				// detects end of data and exits the loop.
@@ -119,18 +119,18 @@ namespace com.pridator.LEAP.Base.Utils
 				{
 					if (readed == 0)
 					{
-						int cache2 = stream.ReadByte();
-						if (cache2 == - 1)
+						int next = stream.ReadByte();
+						if (next == - 1)
 						{
 							break;
 						}
 						readed = 1;
-						buffer[0] = (byte) cache2;
+						buffer[0] = (byte) next;
 					}
 					data.Write(buffer, 0, readed);
-					totle += readed;
+					total += readed;
 				}
-				data.SetLength(totle);
+				data.SetLength(total);
 				data.Position = 0;
 				return data.ToArray();
 			}
@@ -166,9 +166,9 @@ namespace com.pridator.LEAP.Base.Utils
                 {
                     stream.Close();
                 }
-                catch (Exception etc)
+                catch (Exception e)
                 {
-                    Console.WriteLine(etc.Message);
+                    Console.WriteLine(e.Message);
                 }
             }
             stream = null;

@@ -206,9 +206,9 @@ namespace com.pridator.LEAP.Base.Utils
                     onConnServerOverEventHandler(false, w);
                 }
             }
-            catch (Exception etc)
+            catch (Exception e)
             {
-                Console.WriteLine(etc.Message);
+                Console.WriteLine(e.Message);
                 if (stream != null)
                     stream.Close();
 
@@ -315,8 +315,8 @@ namespace com.pridator.LEAP.Base.Utils
 					onConnServerOverEventHandler(false, w);
 				}
 			}
-			catch (Exception etc) {
-				Console.WriteLine(etc.Message);
+			catch (Exception e) {
+				Console.WriteLine(e.Message);
 				if (stream != null)
 					stream.Close();
 
