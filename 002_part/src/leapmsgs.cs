@@ -11,10 +11,6 @@ public partial class leapmsgs : INeedEngine
 	[NonSerialized]
 	private VsaEngine engine;
 
-	static leapmsgs()
-	{
-	}
-
 	public VsaEngine GetEngine()
 	{
 		return engine;
