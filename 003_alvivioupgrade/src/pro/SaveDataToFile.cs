@@ -55,17 +55,15 @@ namespace alvivio.upgrade.pro
             if (_filedata == null)
                 return null;
             Stream istream = null;
-            string errinfo = "";
             try
             {
                 istream = new MemoryStream(_filedata);
                 BinaryFormatter ifm = new BinaryFormatter();
-                byte[] _bytedata = (byte[])ifm.Deserialize(istream); ;
-                return DecompressToObject(_bytedata); ;
+                byte[] _bytedata = (byte[])ifm.Deserialize(istream);
+                return DecompressToObject(_bytedata);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                errinfo = ex.ToString();
             }
             finally
             {
@@ -116,7 +114,6 @@ namespace alvivio.upgrade.pro
         {
             filename = getFullFileName(filename);
             Stream istream = null;
-            string errinfo = "";
             try
             {
                 FileInfo fileInfo = new FileInfo(filename);
@@ -124,14 +121,13 @@ namespace alvivio.upgrade.pro
                 {
                     istream = fileInfo.OpenRead();
                     BinaryFormatter ifm = new BinaryFormatter();
-                    byte[] _bytedata = (byte[])ifm.Deserialize(istream); ;
-                    return DecompressToObject(_bytedata); ;
+                    byte[] _bytedata = (byte[])ifm.Deserialize(istream);
+                    return DecompressToObject(_bytedata);
                 }
                 return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                errinfo = ex.ToString();
             }
             finally
             {
@@ -165,9 +161,8 @@ namespace alvivio.upgrade.pro
                     dislist[i].Create();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string _ss = ex.Message;
             }
         }
         /// <summary>
@@ -200,9 +195,8 @@ namespace alvivio.upgrade.pro
                 ostream = fileInfo.Create();
                 bf.Serialize(ostream, _compressedData);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string errinfo = ex.Message;
             }
             finally
             {
@@ -217,7 +211,7 @@ namespace alvivio.upgrade.pro
         /// </summary>
         /// <param name="filename"></param>
         /// <param name="lstSave"></param>
-        public int SaveDataRlenth(string filename, object lstSave)
+        public int SaveDataReturnLength(string filename, object lstSave)
         {
             filename = getFullFileName(filename);
             Stream ostream = null;
@@ -241,9 +235,8 @@ namespace alvivio.upgrade.pro
                 bf.Serialize(ostream, _compressedData);
                 return _compressedData.Length;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string errinfo = ex.Message;
                 return 0;
             }
             finally
@@ -296,9 +289,8 @@ namespace alvivio.upgrade.pro
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Serialize(stream, lstSave);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string errinfo = ex.Message;
                 return;
             }
             finally
@@ -455,7 +447,7 @@ namespace alvivio.upgrade.pro
                 int readed = fs.Read(_filebyte, 0, count);
                 fs.Close();
                 if (readed < count) Array.Resize(ref _filebyte, readed);
-                return _filebyte;;
+                return _filebyte;
             }
             catch (Exception ex)
             {
@@ -477,7 +469,7 @@ namespace alvivio.upgrade.pro
             {
                 string[] temp1 = rarFilename.Split(new char[] { '\\' });
                 string path = rarFilename.Substring(0, rarFilename.Length - temp1[temp1.Length - 1].Length);
-                string argument = temp1[temp1.Length - 1].ToString();
+                string argument = temp1[temp1.Length - 1];
                 if (argument.ToLower().EndsWith("rar.exe"))
                     return true;
                 FileInfo fi = new FileInfo(rarexefile);
@@ -503,7 +495,7 @@ namespace alvivio.upgrade.pro
                 p.WaitForExit();/*等待直到压缩完成*/
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -535,9 +527,8 @@ namespace alvivio.upgrade.pro
                 Thread.Sleep(1000);
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
                 return false;
             }
         }
@@ -554,7 +545,7 @@ namespace alvivio.upgrade.pro
             {
                 string[] temp1 = rarFilename.Split(new char[] { '\\' });
                 string path = rarFilename.Substring(0, rarFilename.Length - temp1[temp1.Length - 1].Length);
-                string argument = temp1[temp1.Length - 1].ToString();
+                string argument = temp1[temp1.Length - 1];
                 DirectoryInfo fi = new DirectoryInfo(rarFilename);
                 if (!fi.Exists)
                     return false;
@@ -574,10 +565,10 @@ namespace alvivio.upgrade.pro
                     p.StartInfo.Arguments = " a -ap \"" + archfile + "\" \"" + argument + "\"";/*设置压缩参数*/
                 }
                 p.Start();/*开始执行压缩*/
-                p.WaitForExit();;/*等待直到压缩完成*/
+                p.WaitForExit();/*等待直到压缩完成*/
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -596,7 +587,7 @@ namespace alvivio.upgrade.pro
             {
                 string[] temp1 = rarFilename.Split(new char[] { '\\' });
                 string path = rarFilename.Substring(0, rarFilename.Length - temp1[temp1.Length - 1].Length);
-                string argument = temp1[temp1.Length - 1].ToString();
+                string argument = temp1[temp1.Length - 1];
                 DirectoryInfo fi = new DirectoryInfo(rarFilename);
                 if (!fi.Exists)
                     return false;
@@ -618,10 +609,10 @@ namespace alvivio.upgrade.pro
                     p.StartInfo.Arguments = " a -ap \"" + archfile + "\" \"" + _filefilter + "\"";/*设置压缩参数*/
                 }
                 p.Start();/*开始执行压缩*/
-                p.WaitForExit(); ;/*等待直到压缩完成*/
+                p.WaitForExit();/*等待直到压缩完成*/
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

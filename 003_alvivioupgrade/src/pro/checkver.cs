@@ -33,7 +33,7 @@ namespace alvivio.upgrade.pro
             get { return _updateurl; }
             set { _updateurl = value; }
         }
-        private string _downfileinfo="";
+        private string _upgradedir="";
         private string _localverinfo = "";
         private string _downverinfo = "";
         private string _tempdownfile = "downfiles.dat";
@@ -50,7 +50,7 @@ namespace alvivio.upgrade.pro
                 Directory.CreateDirectory(_upgradepath);
             _localverinfo = System.IO.Path.Combine(_lastPath,"Data\\", _localverfilename);
             _downverinfo = System.IO.Path.Combine( _upgradepath,_downverfilename);
-            _downfileinfo = _upgradepath;
+            _upgradedir = _upgradepath;
 
 
             object _localver = SaveDataToFile.getInstance().GetData(_localverinfo);
@@ -65,7 +65,7 @@ namespace alvivio.upgrade.pro
         int _overdown = 0;
         public void DownUpdateInfo()
         {
-            string _downverinfostr = Path.Combine(_downfileinfo, _tempdownfile);
+            string _downverinfostr = Path.Combine(_upgradedir, _tempdownfile);
             FileInfo _downfileverinfo = new FileInfo(_downverinfostr);
             if (_downfileverinfo.Exists)
             {
@@ -90,14 +90,11 @@ namespace alvivio.upgrade.pro
                     }
                 }
             }
-            leap.down.core.Downloader _down = null;
-            leap.down.core.ResourceLocation res = new leap.down.core.ResourceLocation();
+            Downloader _down = null;
+            ResourceLocation res = new ResourceLocation();
             res.URL = _updateurl;
             res.BindProtocolProviderType();
-            if (res.ProtocolProviderType == null)
-            {
-            }
-            else
+            if (res.ProtocolProviderType != null)
             {
                 FileInfo _downrepverinfo = new FileInfo(_downverinfo);
                 if (_downrepverinfo.Exists)
@@ -182,7 +179,7 @@ namespace alvivio.upgrade.pro
                     {
                         keyname = Guid.NewGuid().ToString().Replace("-", "");
                     }
-                    string _tofilename = Path.Combine(_downfileinfo, keyname + ".dat");
+                    string _tofilename = Path.Combine(_upgradedir, keyname + ".dat");
                     downfile(_listdown[i].Fndownpath, _tofilename);
                 }
             }
@@ -197,13 +194,13 @@ namespace alvivio.upgrade.pro
         }
         private void downfile(string _url, string _tofile)
         {
-            leap.down.core.Downloader _down = null;
-            leap.down.core.ResourceLocation res = new leap.down.core.ResourceLocation();
+            Downloader _down = null;
+            ResourceLocation res = new ResourceLocation();
             res.URL = _url;
             res.BindProtocolProviderType();
             if (res.ProtocolProviderType == null)
             {
-                cwfileDownLoader_Ending(new leap.down.core.Downloader(res, _tofile), EventArgs.Empty);
+                cwfileDownLoader_Ending(new Downloader(res, _tofile), EventArgs.Empty);
             }
             else
             {
@@ -215,15 +212,15 @@ namespace alvivio.upgrade.pro
         void cwfileDownLoader_Ending(object sender, EventArgs e)
         {
             _overdown--;
-            string _fileupdatevername = ((leap.down.core.Downloader)sender).LocalFile;
+            string _fileupdatevername = ((Downloader)sender).LocalFile;
             object _localver = SaveDataToFile.getInstance().GetData(_fileupdatevername);
             if (_localver != null)
             {
-                updatefileinfo _updateinfo = (updatefileinfo)_localver;
-                string _temppssk = _updateinfo.Verinfo.Fnpath;
-                if (!_didown.ContainsKey(_temppssk))
+                updatefileinfo _updatefile = (updatefileinfo)_localver;
+                string _fnpath = _updatefile.Verinfo.Fnpath;
+                if (!_didown.ContainsKey(_fnpath))
                 {
-                    _didown.Add(_temppssk, _updateinfo.Filedata);
+                    _didown.Add(_fnpath, _updatefile.Filedata);
                 }
             }
             try
@@ -237,15 +234,13 @@ namespace alvivio.upgrade.pro
             if (_overdown == 0)
             {
                 Dictionary<string, byte[]> _dutmp = new Dictionary<string, byte[]>();
-                foreach (string _ff in _didown.Keys)
+                foreach (string _fnpath in _didown.Keys)
                 {
-                    if (!byteToFile(_ff, _didown[_ff]))
+                    if (!byteToFile(_fnpath, _didown[_fnpath]))
                         return;
-                    _dutmp.Add(_ff, null);
+                    _dutmp.Add(_fnpath, null);
                 }
-                int _dtzhl = SaveDataToFile.getInstance().SaveDataRlenth(Path.Combine(_downfileinfo,_tempdownfile), _dutmp);
-                string _downrepverinfostr = Path.Combine(_downfileinfo, _tempdownfile);
-                FileInfo _downrepverinfo = new FileInfo(_downrepverinfostr);
+                SaveDataToFile.getInstance().SaveDataReturnLength(Path.Combine(_upgradedir,_tempdownfile), _dutmp);
                 if (onUpdateSysFileOver != null)
                 {
                     if (_updateinfo == null)
@@ -281,9 +276,8 @@ namespace alvivio.upgrade.pro
                 fs.Write(_rar, 0, _rar.Length);
                 fs.Flush();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string _ss = ex.Message;
                 return false;
             }
             finally
