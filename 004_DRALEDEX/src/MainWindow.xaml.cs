@@ -21,13 +21,13 @@ namespace DRALEDEX
         public MainWindow()
         {
             InitializeComponent();
-            Global.getinstinance().mainwindows = this;
+            Global.getinstance().mainwindows = this;
             var _operation = new FormOperation(this) { HorizontalAlignment = HorizontalAlignment.Right };
             System.Windows.Controls.Grid.SetRow(_operation, 0);
             ((System.Windows.Controls.Grid)Content).Children.Add(_operation);
             cc_content.Content = _login;
-            Global.getinstinance().onleaploginOver += Global_onleaploginOver;
-            Global.getinstinance().onMessageComeAlter += Global_onMessageComeAlter;
+            Global.getinstance().onleaploginOver += Global_onleaploginOver;
+            Global.getinstance().onMessageComeAlter += Global_onMessageComeAlter;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -60,7 +60,7 @@ namespace DRALEDEX
                 _mainpanel = new mainpanel();
                 cc_content.Content = _mainpanel;
                 _mainpanel.initinfo();
-                Global.getinstinance().viewoverinit();
+                Global.getinstance().viewoverinit();
             });
         }
 

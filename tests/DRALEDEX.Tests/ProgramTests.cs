@@ -106,13 +106,13 @@ namespace DRALEDEX.Tests
             {
                 var client = new HttpClient();
                 var early = new List<string>();
-                client.SetComleteEvent((s, e) => early.Add(Encoding.UTF8.GetString(e.Result)));
+                client.SetCompleteEvent((s, e) => early.Add(Encoding.UTF8.GetString(e.Result)));
                 client.uploadDataAsync(new Uri(url), Encoding.UTF8.GetBytes("a=1"));
                 for (int i = 0; i < 200 && client.IsBusy; i++) Thread.Sleep(25);
                 Thread.Sleep(100);
 
                 var late = new List<string>();
-                client.SetComleteEvent((s, e) => late.Add(Encoding.UTF8.GetString(e.Result)));
+                client.SetCompleteEvent((s, e) => late.Add(Encoding.UTF8.GetString(e.Result)));
                 Assert.Equal(new[] { "application/x-www-form-urlencoded|a=1" }, early);
                 Assert.Equal(early, late);
             }

@@ -33,7 +33,7 @@ namespace DRALEDEX.comm
                     // Avatars are bucketed by id modulo 10000, e.g. id "123456" gives
                     // ".../avatar/o/3456/123456.jpg". A non-numeric or overflowing id throws here,
                     // and the catch skips it.
-                    url = Global.getinstinance().ConfigData.data.downloadAvatarUrl + "/avatar/o/"
+                    url = Global.getinstance().ConfigData.data.downloadAvatarUrl + "/avatar/o/"
                         + Convert.ToInt32(item) % 10000 + "/" + item + ".jpg";
                     fullPath = chatFileTmpPath + "Head/" + item + ".jpg";
                     // Forces a fresh download: any cached file is deleted first.
@@ -55,7 +55,7 @@ namespace DRALEDEX.comm
         //上传头像
         internal byte[] HttpUpLoadHeadImg(string userId)
         {
-            string uploadHeadUrl = Global.getinstinance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
+            string uploadHeadUrl = Global.getinstance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
             System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             byte[] responseData;
             try
@@ -85,7 +85,7 @@ namespace DRALEDEX.comm
         internal void HttpUpLoadHeadImg(string userId, System.Net.UploadDataCompletedEventHandler callBackUploadDataCompleted = null)
         {
             #region MyRegion master测试
-            string uploadHeadUrl = Global.getinstinance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
+            string uploadHeadUrl = Global.getinstance().ConfigData.data.uploadUrl + "upload/UploadifyAvatarServlet";
 
             System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
             try

@@ -115,7 +115,7 @@ namespace DRALEDEX.comm
             if (_insertStart != null)
             {
                 var t = _insertStart.GetNextContextPosition(LogicalDirection.Backward);
-                Global.getinstinance().DebuggerInfo(t.GetTextInRun(LogicalDirection.Backward));
+                Global.getinstance().DebuggerInfo(t.GetTextInRun(LogicalDirection.Backward));
             }
             // Only one list exists at a time. Another "@" typed while the list is up goes in as
             // plain text.
@@ -124,7 +124,7 @@ namespace DRALEDEX.comm
                 // This is taken in the preview handler, before the typed "@" reaches the document,
                 // so it is the caret position ahead of the "@".
                 _insertStart = this.AssociatedObject.CaretPosition;
-                Global.getinstinance().DebuggerInfo("-------<<<<<<<<<<<<<<<<<<");
+                Global.getinstance().DebuggerInfo("-------<<<<<<<<<<<<<<<<<<");
                 var rec = _insertStart.GetCharacterRect(LogicalDirection.Backward);
                 startIntellisense();
             }
@@ -205,7 +205,7 @@ namespace DRALEDEX.comm
         {
             // One Closing handler is added for each opening. endIntellisense removes it, so every
             // start needs a matching end.
-            Global.getinstinance().mainwindows.Closing += topWindow_Closing;
+            Global.getinstance().mainwindows.Closing += topWindow_Closing;
             _Panel = new StackPanel();
             _Child = new ListBox();
             _Child.Width = _width;
@@ -255,9 +255,9 @@ namespace DRALEDEX.comm
         /// </summary>
         private void insertValue()
         {
-            Global.getinstinance().DebuggerInfo("-jkkkk");
+            Global.getinstance().DebuggerInfo("-jkkkk");
             var t = _insertStart.GetNextContextPosition(LogicalDirection.Backward);
-            Global.getinstinance().DebuggerInfo(t.GetTextInRun(LogicalDirection.Backward));
+            Global.getinstance().DebuggerInfo(t.GetTextInRun(LogicalDirection.Backward));
             _insertEnd = this.AssociatedObject.CaretPosition;
             // The span runs from the recorded start, where the "@" was typed, up to the current
             // caret, and it is cleared before any name goes in.
@@ -290,7 +290,7 @@ namespace DRALEDEX.comm
             _Child = null;
             _Panel = null;
             _container = null;
-            Global.getinstinance().mainwindows.Closing -= topWindow_Closing;
+            Global.getinstance().mainwindows.Closing -= topWindow_Closing;
         }
 
         protected override void OnDetaching()

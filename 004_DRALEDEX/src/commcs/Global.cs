@@ -52,7 +52,7 @@ namespace DRALEDEX.commcs
         private string _Access_Token;
         private dataOfUser _loginuser = null;
         #endregion
-        public static Global getinstinance()
+        public static Global getinstance()
         {
             if (_instance == null)
             {
@@ -75,28 +75,27 @@ namespace DRALEDEX.commcs
             foreach (string key in _nc.Keys)
             {
                 if (key == "SystemUpdateUrl") {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl)) {
-                        this.SystemUpdateUrl = _surl;
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value)) {
+                        this.SystemUpdateUrl = _value;
                     }
                 }
                 if (key == "leapurl") {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl)) {
-                        this.leapurl = _surl+ "LEAP/Service/RPC/RPC.DO";
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value)) {
+                        this.leapurl = _value+ "LEAP/Service/RPC/RPC.DO";
                     }
                 }
                 if (key == "leapsystemname")
                 {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl))
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value))
                     {
-                        this.leapsystemname = _surl;
+                        this.leapsystemname = _value;
                     }
                     else { 
                         if (!string.IsNullOrEmpty(this.leapurl)) {
-                            string _tnu = this.leapurl.Replace("LEAP/Service/RPC/RPC.DO", "");
-                            string[] sps = _tnu.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] sps = this.leapurl.Replace("LEAP/Service/RPC/RPC.DO", "").Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                             if (sps != null && sps.Length > 0)
                             {
                                 this.leapsystemname = sps[sps.Length - 1];
@@ -106,27 +105,27 @@ namespace DRALEDEX.commcs
                 }
                 if (key == "leapcloudAppID")
                 {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl))
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value))
                     {
-                        this.leapcloudAppID = _surl;
+                        this.leapcloudAppID = _value;
                     }
 
                 }
                 if (key == "leapsystemAreaID") {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl))
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value))
                     {
-                        this.leapsystemAreaID = _surl;
+                        this.leapsystemAreaID = _value;
                     }
                 }
 
                 if (key == "imurl")
                 {
-                    string _surl = _nc[key];
-                    if (!string.IsNullOrEmpty(_surl))
+                    string _value = _nc[key];
+                    if (!string.IsNullOrEmpty(_value))
                     {
-                        this.imurl = _surl;
+                        this.imurl = _value;
                     }
                 }
             }
@@ -168,7 +167,7 @@ namespace DRALEDEX.commcs
 
         public delegate void MessageComeAlter();
         public event MessageComeAlter onMessageComeAlter;
-        public void NoticNewMessage()
+        public void NoticeNewMessage()
         {
             if (this.onMessageComeAlter != null)
                 this.onMessageComeAlter();
@@ -311,7 +310,7 @@ namespace DRALEDEX.commcs
                     if (this.onleaploginOver != null)
                         this.onleaploginOver(true, "", _user);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     LogHelper.log.Error("接收到登录信息时转json失败");
                     if (this.onleaploginOver != null)
@@ -495,8 +494,7 @@ namespace DRALEDEX.commcs
                     this.ongroupCreateOrUpdateOver(false, e.Error.Message);
                 return;
             }
-            string _restul = Encoding.UTF8.GetString(e.Result);
-            JsonClass<Room> result = JsonConvert.DeserializeObject<JsonClass<Room>>(_restul);
+            JsonClass<Room> result = JsonConvert.DeserializeObject<JsonClass<Room>>(Encoding.UTF8.GetString(e.Result));
             //resultCode:0:失败，1，成功
             if (result.resultCode == 1)
             {
@@ -548,7 +546,6 @@ namespace DRALEDEX.commcs
                 return;
             }
             string _string = Encoding.UTF8.GetString(res.Result);
-            Roomfile gup = ((HttpClient)s).Tag as Roomfile;
             JsonBase _base = JsonConvert.DeserializeObject<JsonBase>(_string);
             if (_base.resultCode == 1)
             {
@@ -597,22 +594,22 @@ namespace DRALEDEX.commcs
                client.UploadDataCompleted += (object sen, UploadDataCompletedEventArgs res) =>
                {
                    if (res.Error != null) return;
-                   RtnRoomDetial _roomdetial = (RtnRoomDetial)JsonConvert.DeserializeObject(System.Text.Encoding.UTF8.GetString(res.Result), typeof(RtnRoomDetial));
+                   RtnRoomDetial _roomdetail = (RtnRoomDetial)JsonConvert.DeserializeObject(System.Text.Encoding.UTF8.GetString(res.Result), typeof(RtnRoomDetial));
                    Roomfile _room = new Roomfile()
                    {
                        id = roomId,
-                       jid = _roomdetial.data.jid,
-                       name = _roomdetial.data.name,
-                       desc = _roomdetial.data.desc,
-                       areaId = _roomdetial.data.areaId,
-                       call = _roomdetial.data.call,
-                       countryId = _roomdetial.data.countryId,
-                       latitude = _roomdetial.data.latitude,
-                       longitude = _roomdetial.data.longitude,
-                       category = _roomdetial.data.category,
-                       modifier = _roomdetial.data.modifier,
-                       userSize = _roomdetial.data.userSize,
-                       detial = _roomdetial.data.notice.text
+                       jid = _roomdetail.data.jid,
+                       name = _roomdetail.data.name,
+                       desc = _roomdetail.data.desc,
+                       areaId = _roomdetail.data.areaId,
+                       call = _roomdetail.data.call,
+                       countryId = _roomdetail.data.countryId,
+                       latitude = _roomdetail.data.latitude,
+                       longitude = _roomdetail.data.longitude,
+                       category = _roomdetail.data.category,
+                       modifier = _roomdetail.data.modifier,
+                       userSize = _roomdetail.data.userSize,
+                       detial = _roomdetail.data.notice.text
                    };
                    dataInfos.getinstance().addMyroominfo(_room);
                    if (this.cangethis)
@@ -633,22 +630,22 @@ namespace DRALEDEX.commcs
                 HttpClient _client1 = GetMyRooms();
                 UploadDataCompletedEventHandler _eve = new UploadDataCompletedEventHandler((object sender, UploadDataCompletedEventArgs e) =>
                 {
-                    RtnRooms restultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
-                    if (restultObj != null)
+                    RtnRooms resultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
+                    if (resultObj != null)
                     {
-                        if (restultObj.data != null && restultObj.data.Count > 0)
+                        if (resultObj.data != null && resultObj.data.Count > 0)
                         {
-                            dataInfos.getinstance().savemyroom(restultObj.data);
+                            dataInfos.getinstance().savemyroom(resultObj.data);
                         }
                     }
                     openXmppconn();
                 });
-                _client1.SetComleteEvent(_eve);
-                _client.SetComleteEvent((object sender, UploadDataCompletedEventArgs e) =>
+                _client1.SetCompleteEvent(_eve);
+                _client.SetCompleteEvent((object sender, UploadDataCompletedEventArgs e) =>
                 {
-                    RtnRooms restultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
-                    if (restultObj != null && restultObj.data != null && restultObj.data.Count > 0)
-                        dataInfos.getinstance().saveroom(restultObj.data);
+                    RtnRooms resultObj = e.Error == null ? JsonConvert.DeserializeObject<RtnRooms>(Encoding.UTF8.GetString(e.Result)) : null;
+                    if (resultObj != null && resultObj.data != null && resultObj.data.Count > 0)
+                        dataInfos.getinstance().saveroom(resultObj.data);
                 });
             } catch (Exception ex) {
                 LogHelper.log.Error(ex.Message,ex);
@@ -663,7 +660,7 @@ namespace DRALEDEX.commcs
         /// </summary>
         public HttpClient getFullConfig()
         {
-            string _configurl = getinstinance().imurl+"/config";
+            string _configurl = getinstance().imurl+"/config";
             string args = "access_token=" + Access_Token??"";
             byte[] bPosts = System.Text.Encoding.UTF8.GetBytes(args);
             HttpClient client = new HttpClient();
@@ -814,7 +811,7 @@ namespace DRALEDEX.commcs
         {
             string _messageid = Guid.NewGuid().ToString("N");
             Messageobject _msg = new Messageobject();
-            BitmapImage bitma = null;
+            BitmapImage bitmap = null;
             switch (localpath.Substring(localpath.LastIndexOf('.') + 1).ToLower())
             {
                 case "png":
@@ -822,9 +819,9 @@ namespace DRALEDEX.commcs
                 case "jpeg":
                 case "bmp":
                 case "gif":
-                    bitma = comm.FileUtil.ReadFileByteToBitmap(localpath);
-                    _msg.location_x = bitma.Width;
-                    _msg.location_y = bitma.Height;
+                    bitmap = comm.FileUtil.ReadFileByteToBitmap(localpath);
+                    _msg.location_x = bitmap.Width;
+                    _msg.location_y = bitmap.Height;
                     _msg.fileName = localpath;
                     _msg.type = kWCMessageType.kWCMessageTypeImage;
                     break;

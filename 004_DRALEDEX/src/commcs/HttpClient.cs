@@ -22,7 +22,7 @@ namespace DRALEDEX.commcs
         /// Attaches handler to UploadDataCompleted. When the upload has already finished, the
         /// handler runs at once with its result instead, so a late handler misses nothing.
         /// </summary>
-        public void SetComleteEvent(UploadDataCompletedEventHandler handler)
+        public void SetCompleteEvent(UploadDataCompletedEventHandler handler)
         {
             UploadDataCompletedEventArgs completed;
             lock (_lock)

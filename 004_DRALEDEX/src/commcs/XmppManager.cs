@@ -26,13 +26,13 @@ namespace DRALEDEX.commcs
         public XmppManager()
         {
             XmppCon = new XmppClientConnection();
-            XmppCon.OnXmppConnectionStateChanged += (sender, state) => Global.getinstinance().LoginStateChange(state);
+            XmppCon.OnXmppConnectionStateChanged += (sender, state) => Global.getinstance().LoginStateChange(state);
             XmppCon.OnXmppConnectionStateChanged += XmppCon_OnStateChanged;
             XmppCon.OnError += (sender, ex) => LogHelper.log.Error("XMPP: " + ex.Message, ex);
             XmppCon.OnMessage += XmppCon_OnMessage;
         }
 
-        private string MyUserId { get { return Global.getinstinance().MyAccount.userId; } }
+        private string MyUserId { get { return Global.getinstance().MyAccount.userId; } }
         private string Conference { get { return "conference." + XmppCon.Server; } }
 
         /// <summary>A room's jid is longer than 20 characters; a person's is their user id.</summary>
@@ -98,7 +98,7 @@ namespace DRALEDEX.commcs
             XElement received = msg.Xml.Element(Receipts + "received");
             if (received != null)
             {
-                Global.getinstinance().MessageAlterState((string)received.Attribute("id"), MSGSTATE.OVERSEND);
+                Global.getinstance().MessageAlterState((string)received.Attribute("id"), MSGSTATE.OVERSEND);
                 return;
             }
             if (msg.Body == null || msg.From == null || (msg.Type != MessageType.chat && msg.Type != MessageType.groupchat))
@@ -107,7 +107,7 @@ namespace DRALEDEX.commcs
             // A room sends each message back to its sender too: that echo shows it was delivered.
             if (group && msg.From.Resource == MyUserId)
             {
-                Global.getinstinance().MessageAlterState(msg.Id, MSGSTATE.OVERSEND);
+                Global.getinstance().MessageAlterState(msg.Id, MSGSTATE.OVERSEND);
                 return;
             }
             Messageobject message;
@@ -130,7 +130,7 @@ namespace DRALEDEX.commcs
                     new XAttribute("id", Guid.NewGuid().ToString("N")),
                     new XElement(Receipts + "received", new XAttribute("id", msg.Id ?? ""))));
             }
-            Global.getinstinance().NewMessage(message);
+            Global.getinstance().NewMessage(message);
         }
     }
 }

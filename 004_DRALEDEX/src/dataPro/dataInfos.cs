@@ -60,7 +60,7 @@ namespace DRALEDEX.dataPro
         /// folder. Any error is only logged.
         /// </summary>
         public void saveControlData(object _control,string _jid) {
-            string _controldatafile = string.Format(_filecontrolData, Global.getinstinance().MyAccount.userId, _jid);
+            string _controldatafile = string.Format(_filecontrolData, Global.getinstance().MyAccount.userId, _jid);
             try
             {
                 FileInfo fi=new FileInfo(_controldatafile);
@@ -81,7 +81,7 @@ namespace DRALEDEX.dataPro
             }
             catch(Exception ex){
               
-                Global.getinstinance().DebuggerInfo(ex);
+                Global.getinstance().DebuggerInfo(ex);
             }
         }
 
@@ -189,7 +189,7 @@ namespace DRALEDEX.dataPro
             //group member jid update
             for (int i = 0; _lstmygroup!=null && i < _lstmygroup.Count; i++)
             {
-                Global.getinstinance().GetRoomMember(_lstmygroup[i].id, _lstmygroup[i].jid, "");
+                Global.getinstance().GetRoomMember(_lstmygroup[i].id, _lstmygroup[i].jid, "");
             }
 
             for (int i = 0; i < _lstfriend.Count; i++)
@@ -214,7 +214,7 @@ namespace DRALEDEX.dataPro
                     }
                 }
             }
-            string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+            string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData(_filefriends, _lstfriend);
             
         }
@@ -232,7 +232,7 @@ namespace DRALEDEX.dataPro
                 }
                 else
                 {
-                    string _imageDatafile = String.Format(_fileheadimage, Global.getinstinance().MyAccount.userId, _jid);
+                    string _imageDatafile = String.Format(_fileheadimage, Global.getinstance().MyAccount.userId, _jid);
                     object _imagedata = SaveDataToFile.getInstance().GetData(_imageDatafile);
                     if (_imagedata != null)
                     {
@@ -297,7 +297,7 @@ namespace DRALEDEX.dataPro
                 // The avatar path is bucketed by the numeric jid modulo 10000. Jid "123456" gives
                 // ".../avatar/o/3456/123456.jpg". A jid that is not numeric throws on
                 // Convert.ToInt32, and the outer catch ends the call with nothing fetched.
-                string _url = Global.getinstinance().ConfigData.data.downloadAvatarUrl + "/avatar/o/" + Convert.ToInt32(_jid) % 10000 + "/" + _jid + ".jpg";
+                string _url = Global.getinstance().ConfigData.data.downloadAvatarUrl + "/avatar/o/" + Convert.ToInt32(_jid) % 10000 + "/" + _jid + ".jpg";
                 System.Net.HttpWebRequest webReq = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(_url);
                 // A HEAD request reads only the remote size. The stored Rfilelength is compared
                 // with it to decide whether the image needs downloading again.
@@ -305,7 +305,7 @@ namespace DRALEDEX.dataPro
                 System.Net.HttpWebResponse webResp = (System.Net.HttpWebResponse)webReq.GetResponse();
                 long size = webResp.ContentLength;
                 webResp.Close();
-                string _imageDatafile = String.Format(_fileheadimage, Global.getinstinance().MyAccount.userId, _jid);
+                string _imageDatafile = String.Format(_fileheadimage, Global.getinstance().MyAccount.userId, _jid);
                 imageheader _myheader = new imageheader();
                 object _imagedata = SaveDataToFile.getInstance().GetData(_imageDatafile);
                 if (_imagedata != null)
@@ -409,7 +409,7 @@ namespace DRALEDEX.dataPro
                         _lstfriend[i].Pyfirst = DRALEDEX.dataPro.searchPro.searchsingle.GetFirstPinyin(_lstfriend[i].Name);
                     }
 			    }
-                string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+                string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_filefriends, _lstfriend);
 
                 _searchfriend = new DRALEDEX.dataPro.searchPro.searchMain();
@@ -430,7 +430,7 @@ namespace DRALEDEX.dataPro
                         _lstfriend[i].Pyfirst = DRALEDEX.dataPro.searchPro.searchsingle.GetFirstPinyin(_lstfriend[i].Name);
                     }
                 }
-                string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+                string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_filefriends, _lstfriend);
 
                 _searchfriend = new DRALEDEX.dataPro.searchPro.searchMain();
@@ -532,7 +532,7 @@ namespace DRALEDEX.dataPro
                 {
                     _diroom[_jid].members= _lstMembers;
                     //save file
-                    string _groupFile = String.Format(_filegroup, Global.getinstinance().MyAccount.userId);
+                    string _groupFile = String.Format(_filegroup, Global.getinstance().MyAccount.userId);
                     SaveDataToFile.getInstance().SaveData(_groupFile, _lstgroup);
                 }
 
@@ -540,7 +540,7 @@ namespace DRALEDEX.dataPro
                 {
                     _dimyroom[_jid].members = _lstMembers;
                     //save file
-                    string _groupFile = String.Format(_filemygroup, Global.getinstinance().MyAccount.userId);
+                    string _groupFile = String.Format(_filemygroup, Global.getinstance().MyAccount.userId);
                     SaveDataToFile.getInstance().SaveData(_groupFile, _lstmygroup);
                 }
             }
@@ -559,7 +559,7 @@ namespace DRALEDEX.dataPro
                     _lstmygroup.Add(_rf);
                 }
                 //save file
-                string _groupFile = String.Format(_filemygroup, Global.getinstinance().MyAccount.userId);
+                string _groupFile = String.Format(_filemygroup, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_groupFile, _lstmygroup);
 
 
@@ -573,7 +573,7 @@ namespace DRALEDEX.dataPro
                     _lstgroup.Add(_rf);
                 }
                 //save file
-                string _allgroupFile = String.Format(_filegroup, Global.getinstinance().MyAccount.userId);
+                string _allgroupFile = String.Format(_filegroup, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_allgroupFile, _lstgroup);
             }
         }
@@ -596,7 +596,7 @@ namespace DRALEDEX.dataPro
                         }
                     }
                     //save file
-                    string _filegroup = String.Format(this._filegroup, Global.getinstinance().MyAccount.userId);
+                    string _filegroup = String.Format(this._filegroup, Global.getinstance().MyAccount.userId);
                     SaveDataToFile.getInstance().SaveData(_filegroup, _lstgroup);
                 }
                 if (_dimyroom.ContainsKey(_jid))
@@ -611,7 +611,7 @@ namespace DRALEDEX.dataPro
                         }
                     }
                     //save file
-                    string _filegroup = String.Format(this._filemygroup, Global.getinstinance().MyAccount.userId);
+                    string _filegroup = String.Format(this._filemygroup, Global.getinstance().MyAccount.userId);
                     SaveDataToFile.getInstance().SaveData(_filegroup, _lstmygroup);
                 }
             }
@@ -619,7 +619,7 @@ namespace DRALEDEX.dataPro
 
         public bool checkroomfileExist()
         {
-            string _filegroup = String.Format(this._filegroup, Global.getinstinance().MyAccount.userId);
+            string _filegroup = String.Format(this._filegroup, Global.getinstance().MyAccount.userId);
             FileInfo _fi = new FileInfo(_filegroup);
             return _fi.Exists;
         }
@@ -633,7 +633,7 @@ namespace DRALEDEX.dataPro
             {
                 _lstgroup = new List<Roomfile>();
 
-                string _filegroup = String.Format(this._filegroup, Global.getinstinance().MyAccount.userId);
+                string _filegroup = String.Format(this._filegroup, Global.getinstance().MyAccount.userId);
                 object _objgroup = SaveDataToFile.getInstance().GetData(_filegroup);
                 if (_objgroup != null)
                 {
@@ -655,7 +655,7 @@ namespace DRALEDEX.dataPro
             {
                 _lstmygroup = new List<Roomfile>();
 
-                string _filemygroup = String.Format(this._filemygroup, Global.getinstinance().MyAccount.userId);
+                string _filemygroup = String.Format(this._filemygroup, Global.getinstance().MyAccount.userId);
                 object _objmygroup = SaveDataToFile.getInstance().GetData(_filemygroup);
                 if (_objmygroup != null)
                 {
@@ -678,7 +678,7 @@ namespace DRALEDEX.dataPro
             {
                 _dimyroom.Add(_froom.jid, _froom);
                 _lstmygroup.Add(_froom);
-                string _filemygroup = String.Format(this._filemygroup, Global.getinstinance().MyAccount.userId);
+                string _filemygroup = String.Format(this._filemygroup, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_filemygroup, _lstmygroup);
             }
         }
@@ -719,7 +719,7 @@ namespace DRALEDEX.dataPro
                 }
             }
             //save file
-            string _filegroup = String.Format(this._filegroup, Global.getinstinance().MyAccount.userId);
+            string _filegroup = String.Format(this._filegroup, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData(_filegroup, _lstgroup);
         }
 
@@ -752,7 +752,7 @@ namespace DRALEDEX.dataPro
             _lstmygroup = _lstall;
             _dimyroom = _diall; ;
             //save file
-            string _filemygroup = String.Format(this._filemygroup, Global.getinstinance().MyAccount.userId);
+            string _filemygroup = String.Format(this._filemygroup, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData(_filemygroup, _lstmygroup);
         }
 
@@ -813,7 +813,7 @@ namespace DRALEDEX.dataPro
                 if (_isupdatefriend)
                 {
                     //update friend file
-                    string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+                    string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
                     SaveDataToFile.getInstance().SaveData(_filefriends, _lstfriend);
                 }
                 return _item;
@@ -921,10 +921,10 @@ namespace DRALEDEX.dataPro
 
         public void saveLogoutUser()
         {
-            if (_diuser.ContainsKey(Global.getinstinance().MyAccount.userId))
+            if (_diuser.ContainsKey(Global.getinstance().MyAccount.userId))
             {
                 // The offline time is stored 60 stamp units before now.
-                _diuser[Global.getinstinance().MyAccount.userId].login.offlineTime = Utils.DatetimeToStamp(DateTime.Now)-60;
+                _diuser[Global.getinstance().MyAccount.userId].login.offlineTime = Utils.DatetimeToStamp(DateTime.Now)-60;
                 SaveDataToFile.getInstance().SaveData(this._fileloginuserinfo, _diuser);
             } 
         }
@@ -965,7 +965,7 @@ namespace DRALEDEX.dataPro
                 if (string.IsNullOrEmpty(_jid)) return new PR<string>();
                 _difriend[_id].Jid = _jid;
                 _di_jid_friend[_jid] = _difriend[_id];
-                string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+                string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
                 SaveDataToFile.getInstance().SaveData(_filefriends, Lstfriend);
                 return new PR<string>() { Successflag = true, Result = _jid };
             }
@@ -1035,7 +1035,7 @@ namespace DRALEDEX.dataPro
         /// </summary>
         public void checkfriend() {
             if (_lstfriend != null && _lstfriend.Count > 0) return;
-            string _filefriends = String.Format(_filefriend, Global.getinstinance().MyAccount.userId);
+            string _filefriends = String.Format(_filefriend, Global.getinstance().MyAccount.userId);
             object _lstobj = SaveDataToFile.getInstance().GetData(_filefriends);
             if (_lstobj != null)
             {
@@ -1104,7 +1104,7 @@ namespace DRALEDEX.dataPro
         /// </summary>
         public List<MessageListItemFile> getMessageList()
         {
-            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstinance().MyAccount.userId);
+            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstance().MyAccount.userId);
             object _lstobj = SaveDataToFile.getInstance().GetData(_filemessageitem);
             if (_lstobj != null)
             {
@@ -1139,7 +1139,7 @@ namespace DRALEDEX.dataPro
 			     _lstf.Add(_itemfile);
 			}
             _lstmsg = _lstf;
-            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstinance().MyAccount.userId);
+            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData2Task(_filemessageitem, _lstmsg);        
         }
 
@@ -1157,7 +1157,7 @@ namespace DRALEDEX.dataPro
                 Jid = _item.Jid
             };
             _lstmsg.Add(_itemfile);
-            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstinance().MyAccount.userId);
+            string _filemessageitem = String.Format(this._fileMessageItems, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData(_filemessageitem, _lstmsg);  
         }
 
@@ -1173,7 +1173,7 @@ namespace DRALEDEX.dataPro
                 FileInfo _fi = null;
                 // The third argument is empty here. The resulting path is only used to find the
                 // per-user data folder.
-                string _path=string.Format(_filemessageold, Global.getinstinance().MyAccount.userId, _jid, "");
+                string _path=string.Format(_filemessageold, Global.getinstance().MyAccount.userId, _jid, "");
                 DirectoryInfo dir = new FileInfo(_path).Directory;
                 if (dir.Exists)
                 {
@@ -1202,7 +1202,7 @@ namespace DRALEDEX.dataPro
             return null;
         }
         public List<MessageobjectFile> getMessageInfoData(string _jid) {
-            string _filemsgobjfile = string.Format(_filemessageobject, Global.getinstinance().MyAccount.userId, _jid);
+            string _filemsgobjfile = string.Format(_filemessageobject, Global.getinstance().MyAccount.userId, _jid);
             object _lst = SaveDataToFile.getInstance().GetData(_filemsgobjfile);
             if (_lst != null)
             {                
@@ -1211,7 +1211,7 @@ namespace DRALEDEX.dataPro
             return new List<MessageobjectFile>();
         }
         public void saveMessageInfoData(string _jid,ref List<MessageobjectFile> _lst) {
-            string _filemsgobjfile = string.Format(_filemessageobject, Global.getinstinance().MyAccount.userId, _jid);
+            string _filemsgobjfile = string.Format(_filemessageobject, Global.getinstance().MyAccount.userId, _jid);
             // A null or empty list writes nothing, so an existing file for this jid is left as it
             // is.
             if (_lst != null && _lst.Count>0)
@@ -1254,7 +1254,7 @@ namespace DRALEDEX.dataPro
                     List<MessageobjectFile> _lstathisold = new List<MessageobjectFile>();
                     if (_lastfile == null)
                     {                        
-                        _oldfile = string.Format(_filemessageold, Global.getinstinance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
+                        _oldfile = string.Format(_filemessageold, Global.getinstance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
                         _lstathisold.AddRange(_tempold);
                         _diJidOldFile[_jid] = new FileInfo(_oldfile);
                     }
@@ -1273,7 +1273,7 @@ namespace DRALEDEX.dataPro
                                 // A new history file is named by the current time to the second,
                                 // as mo{jid}_h{yyyyMMddHHmmss}.dat. getLastOldFile later chooses
                                 // among these files by creation time, not by name.
-                                _oldfile = string.Format(_filemessageold, Global.getinstinance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                _oldfile = string.Format(_filemessageold, Global.getinstance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 _lstathisold=new List<MessageobjectFile>();
                                 _lstathisold.AddRange(_tempold);
                                 // The cached newest file is replaced only when a cache entry

@@ -53,10 +53,10 @@ namespace DRALEDEX.imcontrol
             string _userid = txtUsername.Text.Trim();
             string _pwd = txtUserpwd.Password;
             // Login takes no arguments, so the values must be on Global before the thread starts.
-            Global.getinstinance().Leapusername = _userid;
-            Global.getinstinance().Leapuserpass = _pwd;
-            Global.getinstinance().Savepassword = ckb_pwd.IsChecked.Value ;
-            Thread _newt = new Thread(Global.getinstinance().Login);
+            Global.getinstance().Leapusername = _userid;
+            Global.getinstance().Leapuserpass = _pwd;
+            Global.getinstance().Savepassword = ckb_pwd.IsChecked.Value ;
+            Thread _newt = new Thread(Global.getinstance().Login);
             _newt.SetApartmentState(ApartmentState.STA);
             // A background thread, so an unfinished login does not keep the process alive after
             // the window closes.

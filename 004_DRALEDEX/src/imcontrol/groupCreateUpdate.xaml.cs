@@ -44,7 +44,7 @@ namespace DRALEDEX.imcontrol
         /// </summary>
         public void init()
         {
-            Global.getinstinance().ongroupCreateOrUpdateOver += GroupCreateUpdate_ongroupCreateOrUpdateOver;
+            Global.getinstance().ongroupCreateOrUpdateOver += GroupCreateUpdate_ongroupCreateOrUpdateOver;
             dataInfos.getinstance().onsearchover += GroupCreateUpdate_onsearchover;
             treeorgs.Items.Clear();
             // The nodes belong to the shared groupTreeInfo and are reused by every window. The
@@ -162,14 +162,14 @@ namespace DRALEDEX.imcontrol
                         _m.nickname = _selectUsers[i].Name;
                         _newroom.members.Add(_m);
                     }
-                    Global.getinstinance().CreateGroup(_newroom);
+                    Global.getinstance().CreateGroup(_newroom);
                 }
                 else
                 {
                     // An existing room gets the ticked people as its members.
                     List<string> _members = _selectUsers.Select(u => u.Jid).ToList();
-                    HttpClient _client = Global.getinstinance().UpdateCreateGroup(_roominfo.id, _members);
-                    _client.UploadDataCompleted += Global.getinstinance().UpdateGroupComplete;
+                    HttpClient _client = Global.getinstance().UpdateCreateGroup(_roominfo.id, _members);
+                    _client.UploadDataCompleted += Global.getinstance().UpdateGroupComplete;
                 }
             }
         }
@@ -187,7 +187,7 @@ namespace DRALEDEX.imcontrol
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             dataInfos.getinstance().onsearchover -= GroupCreateUpdate_onsearchover;
-            Global.getinstinance().ongroupCreateOrUpdateOver -= GroupCreateUpdate_ongroupCreateOrUpdateOver;
+            Global.getinstance().ongroupCreateOrUpdateOver -= GroupCreateUpdate_ongroupCreateOrUpdateOver;
             // Detaches the shared nodes. A WPF item can have only one parent, so the next window
             // could not add them while this one still holds them.
             treeorgs.Items.Clear();

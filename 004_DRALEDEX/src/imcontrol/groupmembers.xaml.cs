@@ -42,7 +42,7 @@ namespace DRALEDEX.imcontrol
             }
             if (_roominfo.members == null || _roominfo.members.Count == 0)
             {
-                HttpClient web = Global.getinstinance().GetRoomMember(_roominfo.id, _roominfo.jid,"");
+                HttpClient web = Global.getinstance().GetRoomMember(_roominfo.id, _roominfo.jid,"");
                 web.UploadDataCompleted += delegate(object sen, UploadDataCompletedEventArgs res)
                 {
                     // Once the request completes, the room is re-read by jid from the shared data
@@ -128,7 +128,7 @@ namespace DRALEDEX.imcontrol
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Global.getinstinance().Xmpp.joinGroup(roominfo.jid, roominfo.name);
+            Global.getinstance().Xmpp.joinGroup(roominfo.jid, roominfo.name);
         }
     }
 }

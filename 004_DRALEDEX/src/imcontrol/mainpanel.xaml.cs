@@ -108,15 +108,15 @@ namespace DRALEDEX.imcontrol
         {
             // Every subscription here is undone in existprocess. Global and dataInfos are shared
             // instances and would keep calling this panel otherwise.
-            Global.getinstinance().onmessageStateAlter += Mainpanel_onmessageStateAlter;
-            Global.getinstinance().onnewmessage += Mainpanel_onnewmessage;
-            Global.getinstinance().onuserloginstateChange += Mainpanel_onuserloginstateChange;
-            Global.getinstinance().onothcontrolmouseenter += Mainpanel_onothcontrolmouseenter;
+            Global.getinstance().onmessageStateAlter += Mainpanel_onmessageStateAlter;
+            Global.getinstance().onnewmessage += Mainpanel_onnewmessage;
+            Global.getinstance().onuserloginstateChange += Mainpanel_onuserloginstateChange;
+            Global.getinstance().onothcontrolmouseenter += Mainpanel_onothcontrolmouseenter;
 
             dataInfos.getinstance().onheadimagemodify += Mainpanel_onheadimagemodify;
 
-            imageheader.Fill = dataInfos.getinstance().getUserHeadImage(Global.getinstinance().MyAccount.userId);
-            txtUserName.Text = Global.getinstinance().MyAccount.nickname;
+            imageheader.Fill = dataInfos.getinstance().getUserHeadImage(Global.getinstance().MyAccount.userId);
+            txtUserName.Text = Global.getinstance().MyAccount.nickname;
 
             // _tabselectedindex starts at 0, so this selection is not treated as a tab change by
             // Tb_MessageItems_SelectionChanged.
@@ -144,10 +144,10 @@ namespace DRALEDEX.imcontrol
             // Must detach the handlers attached in initinfo, and the search handler that
             // txtsearch_TextChanged attaches.
             dataInfos.getinstance().onsearchover -= Mainpanel_onsearchover;
-            Global.getinstinance().onmessageStateAlter -= Mainpanel_onmessageStateAlter;
-            Global.getinstinance().onnewmessage -= Mainpanel_onnewmessage;
-            Global.getinstinance().onuserloginstateChange -= Mainpanel_onuserloginstateChange;
-            Global.getinstinance().onothcontrolmouseenter -= Mainpanel_onothcontrolmouseenter;
+            Global.getinstance().onmessageStateAlter -= Mainpanel_onmessageStateAlter;
+            Global.getinstance().onnewmessage -= Mainpanel_onnewmessage;
+            Global.getinstance().onuserloginstateChange -= Mainpanel_onuserloginstateChange;
+            Global.getinstance().onothcontrolmouseenter -= Mainpanel_onothcontrolmouseenter;
             dataInfos.getinstance().onheadimagemodify -= Mainpanel_onheadimagemodify;
         }
         private void Mainpanel_onothcontrolmouseenter()
@@ -182,9 +182,9 @@ namespace DRALEDEX.imcontrol
             {
                 // The own avatar is redrawn only for the signed-in user's jid. List headers are
                 // refreshed for any jid.
-                if (_jid.Equals(Global.getinstinance().MyAccount.userId))
+                if (_jid.Equals(Global.getinstance().MyAccount.userId))
                 {
-                    imageheader.Fill = dataInfos.getinstance().getUserHeadImage(Global.getinstinance().MyAccount.userId);
+                    imageheader.Fill = dataInfos.getinstance().getUserHeadImage(Global.getinstance().MyAccount.userId);
                 }
 
                 if (null != _msglist)
@@ -375,7 +375,7 @@ namespace DRALEDEX.imcontrol
                     // new-message notice.
                     if (checkexist(_msg))
                         return;
-                    Global.getinstinance().NoticNewMessage();
+                    Global.getinstance().NoticeNewMessage();
 
                     if (_dimsgcontrol.ContainsKey(_key))
                     {
@@ -919,7 +919,7 @@ namespace DRALEDEX.imcontrol
             // initial -1 state.
             if (systemstate == 0)
             {
-                new Thread(Global.getinstinance().reLogin).Start();
+                new Thread(Global.getinstance().reLogin).Start();
             }
         }
         /// <summary>
@@ -968,7 +968,7 @@ namespace DRALEDEX.imcontrol
             // reach this panel. Shutdown comes last.
             existprocess();
             SaveDataToFile.getInstance().SaveTaskDataNow();
-            Global.getinstinance().logout();
+            Global.getinstance().logout();
             System.Windows.Application.Current.Shutdown();
         }
 

@@ -45,7 +45,7 @@ namespace DRALEDEX.imcontrol
                     Headimage = dataInfos.getinstance().getUserHeadImage(_file.Jid)
                 });
             }
-            Global.getinstinance().onMessageKeyUps += MsgList_onMessageKeyUps;
+            Global.getinstance().onMessageKeyUps += MsgList_onMessageKeyUps;
         }
 
         /// <summary>Moves the selection one entry up or down, which opens that conversation.</summary>

@@ -243,7 +243,7 @@ namespace DRALEDEX.imcontrol
         {
             // Sending is refused only while the XMPP connection is Disconnected. Any other state
             // goes ahead.
-            if (Global.getinstinance().Prestate == agsXMPP.XmppConnectionState.Disconnected)
+            if (Global.getinstance().Prestate == agsXMPP.XmppConnectionState.Disconnected)
             {
                 MessageBox.Show("已经离线，请点击自己的头像恢复连接");
                 return;
@@ -265,14 +265,14 @@ namespace DRALEDEX.imcontrol
                 {
                     content = messageText,
                     isEncrypt = 0,
-                    FromId = Global.getinstinance().MyAccount.userId,
-                    fromUserId= Global.getinstinance().MyAccount.userId,
-                    fromUserName= Global.getinstinance().MyAccount.nickname,
+                    FromId = Global.getinstance().MyAccount.userId,
+                    fromUserId= Global.getinstance().MyAccount.userId,
+                    fromUserName= Global.getinstance().MyAccount.nickname,
                     isMySend=1,
                     ToId = sess.Jid,
                     toUserId= sess.Jid,
                     toUserName= sess.NickName,
-                    myUserId= Global.getinstinance().MyAccount.userId
+                    myUserId= Global.getinstance().MyAccount.userId
                 };
                 _tempOneMsg.isGroup = sess.isGroup ? 1 : 0;
                 _tempOneMsg.jid = (_tempOneMsg.isMySend == 1 ? _tempOneMsg.toUserId : _tempOneMsg.fromUserId);
@@ -280,7 +280,7 @@ namespace DRALEDEX.imcontrol
                 _tempOneMsg.timeSend = Utils.DatetimeToStamp(DateTime.Now);
                 _tempOneMsg.messageId = Guid.NewGuid().ToString("N");
                 _tempOneMsg.type = kWCMessageType.kWCMessageTypeText;
-                Global.getinstinance().Xmpp.sendXml(_tempOneMsg);
+                Global.getinstance().Xmpp.sendXml(_tempOneMsg);
 
                 //send
                 addMessageObject(_tempOneMsg,true);
@@ -321,7 +321,7 @@ namespace DRALEDEX.imcontrol
 
         private void sendTxt(Messageobject msg)
         {
-            Global.getinstinance().Xmpp.sendXml(msg);
+            Global.getinstance().Xmpp.sendXml(msg);
             //send
             addMessageObject(msg, true);
             onmessageAdds?.Invoke(msg);
@@ -334,7 +334,7 @@ namespace DRALEDEX.imcontrol
         }
         private void sendImageFile(Messageobject msg)
         {
-            Global.getinstinance().SendMessageFile(ref msg);
+            Global.getinstance().SendMessageFile(ref msg);
             //send
             addMessageObject(msg, true);
             onmessageAdds?.Invoke(msg);
@@ -615,7 +615,7 @@ namespace DRALEDEX.imcontrol
                     break;
             }
             _returnObj.ToId = sess.Jid;
-            _returnObj.FromId = Global.getinstinance().MyAccount.userId;
+            _returnObj.FromId = Global.getinstance().MyAccount.userId;
             _returnObj.toUserId= sess.Jid;
             _returnObj.toUserName= sess.NickName;
             // Here the group flag comes from the Jid length: more than 20 characters counts as a
@@ -630,14 +630,14 @@ namespace DRALEDEX.imcontrol
             _returnObj.fileName = System.IO.Path.GetFileName(localpath);
             _returnObj.filePath = localpath;
             _returnObj.timeSend = Utils.DatetimeToStamp(DateTime.Now);
-            _returnObj.fromUserId = Global.getinstinance().MyAccount.userId;
-            _returnObj.fromUserName = Global.getinstinance().MyAccount.nickname;
+            _returnObj.fromUserId = Global.getinstance().MyAccount.userId;
+            _returnObj.fromUserName = Global.getinstance().MyAccount.nickname;
             // FileInfo.Length throws if the file does not exist. Convert.ToInt32 throws
             // OverflowException above 2,147,483,647 bytes.
             _returnObj.fileSize = Convert.ToInt32(new FileInfo(localpath).Length);
             _returnObj.messageId = _messageid;
             _returnObj.jid = sess.Jid;
-            _returnObj.myUserId = Global.getinstinance().MyAccount.userId;
+            _returnObj.myUserId = Global.getinstance().MyAccount.userId;
             return _returnObj;
         }
 
@@ -647,14 +647,14 @@ namespace DRALEDEX.imcontrol
             {
                 content = inputData,
                 isEncrypt = 0,
-                FromId = Global.getinstinance().MyAccount.userId,
-                fromUserId = Global.getinstinance().MyAccount.userId,
-                fromUserName = Global.getinstinance().MyAccount.nickname,
+                FromId = Global.getinstance().MyAccount.userId,
+                fromUserId = Global.getinstance().MyAccount.userId,
+                fromUserName = Global.getinstance().MyAccount.nickname,
                 isMySend = 1,
                 ToId = sess.Jid,
                 toUserId = sess.Jid,
                 toUserName = sess.NickName,
-                myUserId = Global.getinstinance().MyAccount.userId
+                myUserId = Global.getinstance().MyAccount.userId
             };
             _tempOneMsg.isGroup = sess.isGroup ? 1 : 0;
             _tempOneMsg.jid = (_tempOneMsg.isMySend == 1 ? _tempOneMsg.toUserId : _tempOneMsg.fromUserId);
@@ -734,8 +734,8 @@ namespace DRALEDEX.imcontrol
                         // Text without a recipient is shown as addressed to the own account.
                         if(msg.toUserId==null)
                         {
-                            msg.toUserId = Global.getinstinance().MyAccount.userId;
-                            msg.toUserName = Global.getinstinance().MyAccount.nickname;
+                            msg.toUserId = Global.getinstance().MyAccount.userId;
+                            msg.toUserName = Global.getinstance().MyAccount.nickname;
                         }
                         showText(msg, isago);
                         break;
@@ -797,7 +797,7 @@ namespace DRALEDEX.imcontrol
                         // The notice depends on who left and who acted: the own account leaving,
                         // the own account removed by someone, another member leaving, or one
                         // member removing another.
-                        if (msg.toUserId == Global.getinstinance().MyAccount.userId)
+                        if (msg.toUserId == Global.getinstance().MyAccount.userId)
                         {
                             if (msg.toUserId == msg.fromUserId)
                             {
@@ -864,7 +864,7 @@ namespace DRALEDEX.imcontrol
                 }
                 // Any shown message from someone else that is not yet READ is marked read. This
                 // includes history drawn by init.
-                if (msg.fromUserId != Global.getinstinance().MyAccount.userId   &&!(msg.messageState==(int)MSGSTATE.OVERREAD)  )
+                if (msg.fromUserId != Global.getinstance().MyAccount.userId   &&!(msg.messageState==(int)MSGSTATE.OVERREAD)  )
                 {
                     msg.UpdateIsRead(msg.messageId);
                 }
@@ -1014,11 +1014,11 @@ namespace DRALEDEX.imcontrol
             // and Down go to MessageTextKeyDown only while nothing is typed.
             if("\r\n".Equals( _tempst)&&e.Key== Key.Up)
             {
-                Global.getinstinance().MessageTextKeyDown(true);
+                Global.getinstance().MessageTextKeyDown(true);
             }
             if ("\r\n".Equals(_tempst) && e.Key == Key.Down)
             {
-                Global.getinstinance().MessageTextKeyDown(false);
+                Global.getinstance().MessageTextKeyDown(false);
             }
         }
 
@@ -1097,11 +1097,11 @@ namespace DRALEDEX.imcontrol
             // The main window is minimized during capture so it stays out of the screenshot, and
             // restored afterwards. ShowDialog blocks until the capture window closes; the chosen
             // image comes back through _pic_onPicOver.
-            Global.getinstinance().mainwindows.WindowState = WindowState.Minimized;
+            Global.getinstance().mainwindows.WindowState = WindowState.Minimized;
             _pic.capImage();
-            Global.getinstinance().mainwindows.WindowState = WindowState.Normal;
+            Global.getinstance().mainwindows.WindowState = WindowState.Normal;
             _pic.WindowState = WindowState.Maximized;
-            Global.getinstinance().mainwindows.Activate();
+            Global.getinstance().mainwindows.Activate();
             _pic.ShowDialog();
         }
 
@@ -1122,7 +1122,7 @@ namespace DRALEDEX.imcontrol
 
         private void btn_file_Click(object sender, RoutedEventArgs e)
         {
-            if (Global.getinstinance().Prestate == agsXMPP.XmppConnectionState.Disconnected)
+            if (Global.getinstance().Prestate == agsXMPP.XmppConnectionState.Disconnected)
             {
                 MessageBox.Show("已经离线，请点击自己的头像恢复连接");
                 return;
@@ -1137,7 +1137,7 @@ namespace DRALEDEX.imcontrol
             foreach (var item in _open.FileNames)
             {
                 //操作
-                Messageobject _msg = Global.getinstinance().SendMessageFile(sess, item);
+                Messageobject _msg = Global.getinstance().SendMessageFile(sess, item);
                 //显示
                 addMessageObject(_msg, true);
                 onmessageAdds?.Invoke(_msg);
@@ -1157,15 +1157,15 @@ namespace DRALEDEX.imcontrol
         {
             if (gd_experssion.Children.Count > 0) return;
             //生成表情包 
-            for (int i = 0; i < Global.getinstinance().emojiDic.Count; i++)
+            for (int i = 0; i < Global.getinstance().emojiDic.Count; i++)
             {
                 int _emojisize = 25;
                 Button _emojiButton = new Button();
                 Image _emojiImage = new Image();
                 _emojiImage.Width = _emojisize;
                 _emojiImage.Height = _emojisize;
-                _emojiImage.Source = Global.getinstinance().emojiDic.ElementAt(i).Value;
-                _emojiButton.Tag = Global.getinstinance().emojiDic.ElementAt(i).Key;
+                _emojiImage.Source = Global.getinstance().emojiDic.ElementAt(i).Value;
+                _emojiButton.Tag = Global.getinstance().emojiDic.ElementAt(i).Key;
                 _emojiButton.Padding = new Thickness(2);
                 _emojiButton.Content = _emojiImage;
                 _emojiButton.Focusable = false;
@@ -1210,11 +1210,11 @@ namespace DRALEDEX.imcontrol
         public void addEmoji2(string emojiCode)
         {
             Application.Current.Dispatcher.Invoke(new Action(delegate () {
-                if (Global.getinstinance().emojiDic.ContainsKey(emojiCode.TrimStart('[').TrimEnd(']')))
+                if (Global.getinstance().emojiDic.ContainsKey(emojiCode.TrimStart('[').TrimEnd(']')))
                 {
                     // Known codes go in as 25×25 images whose Tag is the bracketed code, and that
                     // code is sent back as text. Unknown codes are appended as literal text.
-                    Image _image = new Image() { Source = Global.getinstinance().emojiDic[emojiCode.TrimStart('[').TrimEnd(']')], Width = 25, Height = 25,Tag= emojiCode };
+                    Image _image = new Image() { Source = Global.getinstance().emojiDic[emojiCode.TrimStart('[').TrimEnd(']')], Width = 25, Height = 25,Tag= emojiCode };
                     _image.Stretch = Stretch.Uniform;
                     new InlineUIContainer(_image, rtf_sendMessage.Selection.Start);
                 }

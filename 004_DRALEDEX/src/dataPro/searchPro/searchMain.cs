@@ -14,14 +14,14 @@ namespace DRALEDEX.dataPro.searchPro
         /// 搜索线程
         /// </summary>
         private List<searchsingle> _lstpro = new List<searchsingle>();
-        private List<int> _pro = new List<int>();
-        public void search(string _m)
+        private List<int> _finished = new List<int>();
+        public void search(string _keyword)
         {
             try
             {
                 stopsearch();
                 this._allsearch.Clear();
-                this._pro.Clear();
+                this._finished.Clear();
                 if (this._lstpro.Count == 0)
                 {
                     int _count = dataInfos.getinstance().Lstfriend.Count;
@@ -34,7 +34,7 @@ namespace DRALEDEX.dataPro.searchPro
                 }
                 for (int i = 0; i < this._lstpro.Count; i++)
                 {
-                    this._lstpro[i].M = _m;
+                    this._lstpro[i].Keyword = _keyword;
                     this._lstpro[i].Isstop = false;
                     System.Threading.Thread th = new System.Threading.Thread(this._lstpro[i].search);
                     th.Start();
@@ -45,13 +45,13 @@ namespace DRALEDEX.dataPro.searchPro
             }
         }
 
-        public void search(string _m,Dictionary<string,string> _filter)
+        public void search(string _keyword,Dictionary<string,string> _filter)
         {
             try
             {
                 stopsearch();
                 this._allsearch.Clear();
-                this._pro.Clear();
+                this._finished.Clear();
                 if (this._lstpro.Count == 0)
                 {
                     int _count = dataInfos.getinstance().Lstfriend.Count;
@@ -64,7 +64,7 @@ namespace DRALEDEX.dataPro.searchPro
                 }
                 for (int i = 0; i < this._lstpro.Count; i++)
                 {
-                    this._lstpro[i].M = _m;
+                    this._lstpro[i].Keyword = _keyword;
                     this._lstpro[i].Isstop = false;
                     System.Threading.Thread th = new System.Threading.Thread(this._lstpro[i].search);
                     th.Start();
@@ -80,10 +80,10 @@ namespace DRALEDEX.dataPro.searchPro
             // Workers finish on their own threads: each is counted under the lock, and only the
             // last one merges and reports.
             bool _islast;
-            lock (this._pro)
+            lock (this._finished)
             {
-                this._pro.Add(1);
-                _islast = this._pro.Count == this._lstpro.Count;
+                this._finished.Add(1);
+                _islast = this._finished.Count == this._lstpro.Count;
             }
             if (_islast)
             {
@@ -113,9 +113,9 @@ namespace DRALEDEX.dataPro.searchPro
                         {
                             for (int n = mm + 1; n < lisKey.Count; n++)
                             {
-                                int _intm = _allsearch[lisKey[mm]];
-                                int _intn = _allsearch[lisKey[n]];
-                                if (_intm < _intn)
+                                int _scorem = _allsearch[lisKey[mm]];
+                                int _scoren = _allsearch[lisKey[n]];
+                                if (_scorem < _scoren)
                                 {
                                     string _strvalue = lisKey[mm];
                                     lisKey[mm] = lisKey[n];
@@ -124,9 +124,9 @@ namespace DRALEDEX.dataPro.searchPro
                             }
                         }
                         Dictionary<string, int> dcret = new Dictionary<string, int>();
-                        for (int _intm = 0; _intm < lisKey.Count && _intm < 5; _intm++)
+                        for (int _index = 0; _index < lisKey.Count && _index < 5; _index++)
                         {
-                            dcret.Add(lisKey[_intm], this._allsearch[lisKey[_intm]]);
+                            dcret.Add(lisKey[_index], this._allsearch[lisKey[_index]]);
                         }
                         this._allsearch = dcret;
                     }

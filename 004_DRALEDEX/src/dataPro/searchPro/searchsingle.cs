@@ -43,12 +43,12 @@ namespace DRALEDEX.dataPro.searchPro
             set { _isstop = value; }
         }
 
-        string _m = "";
+        string _keyword = "";
 
-        public string M
+        public string Keyword
         {
-            get { return _m; }
-            set { _m = value; }
+            get { return _keyword; }
+            set { _keyword = value; }
         }
         Dictionary<string, int> _overdata = new Dictionary<string, int>();
 
@@ -79,11 +79,11 @@ namespace DRALEDEX.dataPro.searchPro
 
 
         }
-        public searchsingle(int _s, int _e, Dictionary<string, string> _odi)
+        public searchsingle(int _s, int _e, Dictionary<string, string> _filter)
         {
             _start = _s;
             _end = _e;
-            _filters = _odi;
+            _filters = _filter;
             _searchfilter = true;
 
 
@@ -141,7 +141,7 @@ namespace DRALEDEX.dataPro.searchPro
                 int _max = -99;
                 for (int j = 0; j < _ls.Count; j++)
                 {
-                    int _mvalue = MatchData(_m, _ls[j]);
+                    int _mvalue = MatchData(_keyword, _ls[j]);
                     if (_mvalue > _max)
                     {
                         _max = _mvalue;
@@ -244,14 +244,14 @@ namespace DRALEDEX.dataPro.searchPro
 
 
         }
-        List<string> getsubstring(string _souce)
+        List<string> getsubstring(string _source)
         {
             List<string> _re = new List<string>();
-            _re.Add(_souce);
-            if (_souce.Length > 1)
+            _re.Add(_source);
+            if (_source.Length > 1)
             {
-                string _sub = _souce.Substring(0, _souce.Length - 1);
-                string _sub1 = _souce.Substring(1, _souce.Length - 1);
+                string _sub = _source.Substring(0, _source.Length - 1);
+                string _sub1 = _source.Substring(1, _source.Length - 1);
                 _re.Add(_sub);
                 _re.Add(_sub1);
                 List<string> _s1 = getsubstring(_sub);
@@ -265,7 +265,7 @@ namespace DRALEDEX.dataPro.searchPro
         }
         /// <summary>
         /// Scores _input1 against _source; only _input1 is upper-cased, so mixed-case sources can
-        /// miss. M must not be null. A blank query scores -99, which search() never keeps.
+        /// miss. Keyword must not be null. A blank query scores -99, which search() never keeps.
         /// </summary>
         private int MatchData(string _input1, string _source)
         {
@@ -296,13 +296,12 @@ namespace DRALEDEX.dataPro.searchPro
                 for (int i = 0; i < _c.Length; i++)
                 {
                     int _st = 0;
-                    string _xx = _c[i].ToString().Trim();
-                    if (_ht.ContainsKey(_xx))
+                    string _ch = _c[i].ToString().Trim();
+                    if (_ht.ContainsKey(_ch))
                     {
 
 
-                        string _ss11 = _ht[_xx].ToString();
-                        _st = int.Parse(_ss11);
+                        _st = int.Parse(_ht[_ch].ToString());
 
 
 
@@ -316,18 +315,18 @@ namespace DRALEDEX.dataPro.searchPro
                     {
                         if (_st > 0)
                             _st = _st + 1;
-                        _all[i] = _source.IndexOf(_xx, _st);
+                        _all[i] = _source.IndexOf(_ch, _st);
                     }
 
 
-                    if (!_ht.ContainsKey(_xx))
+                    if (!_ht.ContainsKey(_ch))
                     {
 
-                        _ht.Add(_xx, _all[i].ToString().Trim());
+                        _ht.Add(_ch, _all[i].ToString().Trim());
                     }
                     else
                     {
-                        _ht[_xx] = _all[i].ToString();
+                        _ht[_ch] = _all[i].ToString();
 
                     }
 
@@ -446,16 +445,15 @@ namespace DRALEDEX.dataPro.searchPro
         {
 
             string _st = string.Empty;
-            string _s = str;
-            for (int i = 0; i < _s.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char c = _s[i];
+                char c = str[i];
 
                 try
                 {
 
                     ChineseChar chineseChar = new ChineseChar(c);
-                    string t = chineseChar.Pinyins[0].ToString();
+                    string t = chineseChar.Pinyins[0];
                     // Keeps only the first reading of a polyphonic character and drops its
                     // trailing tone digit. Characters ChineseChar rejects are copied as they are.
                     _st += t.Substring(0, t.Length - 1);
@@ -480,15 +478,14 @@ namespace DRALEDEX.dataPro.searchPro
         {
 
             string _st = string.Empty;
-            string _s = str;
-            for (int i = 0; i < _s.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char c = _s[i];
+                char c = str[i];
 
                 try
                 {
                     ChineseChar chineseChar = new ChineseChar(c);
-                    string t = chineseChar.Pinyins[0].ToString();
+                    string t = chineseChar.Pinyins[0];
                     // First letter of the first reading only; rejected characters are copied
                     // unchanged.
                     _st += t.Substring(0, 1);

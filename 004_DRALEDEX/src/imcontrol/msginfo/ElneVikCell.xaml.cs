@@ -87,7 +87,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
             // message must not be null, since its fields are read from here on. This also decides
             // the side and every layout choice below.
-            isRight = (message.fromUserId == Global.getinstinance().MyAccount.userId);
+            isRight = (message.fromUserId == Global.getinstance().MyAccount.userId);
             // Group detection rests only on jid length: a 21-character jid counts as a group, a
             // 20-character one does not.
             isGroup = (message.jid.Length > 20 ? true : false);
@@ -223,7 +223,7 @@ namespace DRALEDEX.imcontrol.msginfo
             if (isGroup)
             {
                 //发送者不是自己的时候才显示昵称
-                if (message.fromUserId != Global.getinstinance().MyAccount.userId)
+                if (message.fromUserId != Global.getinstance().MyAccount.userId)
                 {
                     Label name = new Label();
                     name.FontFamily = new System.Windows.Media.FontFamily("微软雅黑");
@@ -281,7 +281,7 @@ namespace DRALEDEX.imcontrol.msginfo
         }
         private void ElneVikCell_MouseEnter(object sender, MouseEventArgs e)
         {
-            Global.getinstinance().MouseEnters();
+            Global.getinstance().MouseEnters();
 
         }
 
@@ -391,7 +391,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
             // Every call writes the sent state back to the stored message, including calls made
             // while the cell is being built.
-            message.myUserId = Global.getinstinance().MyAccount.userId;
+            message.myUserId = Global.getinstance().MyAccount.userId;
             message.UpdateIsSent();
         }
         public void SetFail()
@@ -481,7 +481,7 @@ namespace DRALEDEX.imcontrol.msginfo
         /// <param name="e"></param>
         private void Resend(object sender, MouseButtonEventArgs e)
         {
-            Global.getinstinance().Xmpp.sendXml(message,message.jid);
+            Global.getinstance().Xmpp.sendXml(message,message.jid);
 
             // Only the label changes here. The badge colour stays as it was until SetSended or
             // OnMsgRead runs again.

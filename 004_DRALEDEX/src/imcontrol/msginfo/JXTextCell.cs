@@ -19,10 +19,10 @@ namespace DRALEDEX.imcontrol.msginfo
             int last = 0;
             foreach (Match code in Regex.Matches(message.content ?? "", @"\[([^\[\]]+)\]"))
             {
-                if (!Global.getinstinance().emojiDic.ContainsKey(code.Groups[1].Value))
+                if (!Global.getinstance().emojiDic.ContainsKey(code.Groups[1].Value))
                     continue;
                 text.Inlines.Add(new Run(message.content.Substring(last, code.Index - last)));
-                text.Inlines.Add(new InlineUIContainer(new Image { Source = Global.getinstinance().emojiDic[code.Groups[1].Value], Width = 20, Height = 20 }));
+                text.Inlines.Add(new InlineUIContainer(new Image { Source = Global.getinstance().emojiDic[code.Groups[1].Value], Width = 20, Height = 20 }));
                 last = code.Index + code.Length;
             }
             text.Inlines.Add(new Run((message.content ?? "").Substring(last)));
