@@ -127,7 +127,7 @@ namespace DRALEDEX.dataPro
                 }
                 return sb.ToString();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -138,7 +138,6 @@ namespace DRALEDEX.dataPro
             if (_filedata == null) return null;
             
             Stream st = null;
-            string s = "";
             try
             {
                 st = new MemoryStream(_filedata);
@@ -146,9 +145,8 @@ namespace DRALEDEX.dataPro
                 byte[] b =(byte[])(bFormatter.Deserialize(st));
                 return DecompressToObject(b);
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                s = e.ToString();
             }
             finally
             {
@@ -170,7 +168,7 @@ namespace DRALEDEX.dataPro
                 return combined.ToArray();
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 return null;
             }
@@ -190,7 +188,6 @@ namespace DRALEDEX.dataPro
         public object GetData2(string filename)
         {
             Stream st = null;
-            string s = "";
             try
             {
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(filename);
@@ -207,9 +204,8 @@ namespace DRALEDEX.dataPro
                 }
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                s = e.ToString();
             }
             finally
             {
@@ -223,26 +219,26 @@ namespace DRALEDEX.dataPro
         }
         private object deserializer2(byte[] ary)
         {
-            MemoryStream Stream = null;
+            MemoryStream memStream = null;
             try
             {
                 System.Runtime.Serialization.IFormatter Formatter = new
                  System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                Stream = new MemoryStream(ary);
-                Object obj = Formatter.Deserialize(Stream);
+                memStream = new MemoryStream(ary);
+                Object obj = Formatter.Deserialize(memStream);
                 return obj;
             
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
             finally
             {
-                if (Stream != null)
+                if (memStream != null)
                 {
-                    Stream.Close();
-                    Stream = null;
+                    memStream.Close();
+                    memStream = null;
                 }
             }
         }
@@ -257,7 +253,6 @@ namespace DRALEDEX.dataPro
             {
                 filename = getFullFileName(filename);
                 Stream st = null;
-                string s = "";
                 try
                 {
                     System.IO.FileInfo fileinfo = new System.IO.FileInfo(filename);
@@ -274,9 +269,8 @@ namespace DRALEDEX.dataPro
                     }
                    
                 }
-                catch (System.Exception e)
+                catch (System.Exception)
                 {
-                    s = e.ToString();
                 }
                 finally
                 {
@@ -296,7 +290,6 @@ namespace DRALEDEX.dataPro
         public object GetData4(string filename)
         {
             Stream st = null;
-            string s = "";
             try
             {
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(filename);
@@ -305,8 +298,7 @@ namespace DRALEDEX.dataPro
                     st = fileinfo.OpenRead();
                     BinaryFormatter bFormatter = new BinaryFormatter();
 
-                    object bnit = bFormatter.Deserialize(st);
-                    return bnit;
+                    return bFormatter.Deserialize(st);
                 }
                 else
                 {
@@ -314,9 +306,8 @@ namespace DRALEDEX.dataPro
                 }
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                s = e.ToString();
             }
             finally
             {
@@ -357,10 +348,8 @@ namespace DRALEDEX.dataPro
                 _filedata.Saveover = true;
                 _filedata.SaveData = null;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                string s = e.Message;
-                
             }
             finally
             {
@@ -423,9 +412,8 @@ namespace DRALEDEX.dataPro
                 byte[] b = CompressedToBytes(lstSave);
                 bFormatter.Serialize(st, b);
             }
-            catch (System.Exception ee)
+            catch (System.Exception)
             {
-                string s = ee.Message;
             }
             finally
             {
@@ -471,9 +459,8 @@ namespace DRALEDEX.dataPro
                 BinaryFormatter bFormatter = new BinaryFormatter();
                 bFormatter.Serialize(st, lstSave);
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                string s = e.Message;
             }
             finally
             {
@@ -487,8 +474,8 @@ namespace DRALEDEX.dataPro
         public object DecompressToObject(byte[] ary)
         {
             //创建对象流
-            MemoryStream Stream = new MemoryStream(ary);
-            System.IO.Compression.DeflateStream zipStream = new System.IO.Compression.DeflateStream(Stream, System.IO.Compression.CompressionMode.Decompress);
+            MemoryStream memStream = new MemoryStream(ary);
+            System.IO.Compression.DeflateStream zipStream = new System.IO.Compression.DeflateStream(memStream, System.IO.Compression.CompressionMode.Decompress);
             try
             {
                 //创建二进制格式化程序对象
@@ -497,13 +484,13 @@ namespace DRALEDEX.dataPro
                 object obj = bFormatter.Deserialize(zipStream);
                 //关闭对象流，释放流占用的资源
                 zipStream.Close();
-                Stream.Close();
+                memStream.Close();
                 return obj;
             }
             catch (Exception e)
             {
                 zipStream.Close();
-                Stream.Close();
+                memStream.Close();
                 return null;
             }
         }
@@ -511,8 +498,8 @@ namespace DRALEDEX.dataPro
         private byte[] CompressedToBytes(object obj)
         {
             //创建对象流
-            MemoryStream Stream = new MemoryStream();
-            System.IO.Compression.DeflateStream zipStream = new System.IO.Compression.DeflateStream(Stream, System.IO.Compression.CompressionMode.Compress, true);
+            MemoryStream memStream = new MemoryStream();
+            System.IO.Compression.DeflateStream zipStream = new System.IO.Compression.DeflateStream(memStream, System.IO.Compression.CompressionMode.Compress, true);
             try
             {
                 //创建二进制格式化程序对象
@@ -521,14 +508,14 @@ namespace DRALEDEX.dataPro
                 bFormatter.Serialize(zipStream, obj);
                 //关闭对象流，释放流占用的资源
                 zipStream.Close();
-                byte[] b = Stream.ToArray();
-                Stream.Close();
+                byte[] b = memStream.ToArray();
+                memStream.Close();
                 return b;
             }
             catch (Exception e)
             {
                 zipStream.Close();
-                Stream.Close();
+                memStream.Close();
                 return null;
             }
         }
@@ -656,30 +643,30 @@ namespace DRALEDEX.dataPro
 
                 string[] strary = rarFilename.Split('\\');
                 string path = rarFilename.Substring(0, rarFilename.Length - strary[strary.Length - 1].Length);
-                string filename = strary[strary.Length - 1].ToString();
+                string filename = strary[strary.Length - 1];
                 if (filename.ToLower().EndsWith("rar.exe")) return true;
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(rarexefile);
                 if (!fileinfo.Exists) return false;
                 fileinfo = new System.IO.FileInfo(rarFilename);
                 if (!fileinfo.Exists) return false;
-                System.Diagnostics.Process youApp = new System.Diagnostics.Process();
-                youApp.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                youApp.StartInfo.FileName = rarexefile;
-                youApp.StartInfo.WorkingDirectory = path;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                process.StartInfo.FileName = rarexefile;
+                process.StartInfo.WorkingDirectory = path;
                 if (archfile.Trim().Equals(""))
                 {
-                    youApp.StartInfo.Arguments = "a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + filename + '\"';
+                    process.StartInfo.Arguments = "a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + filename + '\"';
                 }
                 else
                 {
-                    youApp.StartInfo.Arguments = "a " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + filename + '\"';
+                    process.StartInfo.Arguments = "a " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + filename + '\"';
                 }
-                youApp.Start();
-                youApp.WaitForExit();
+                process.Start();
+                process.WaitForExit();
                 return true;
 
             }
-            catch(Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -701,20 +688,19 @@ namespace DRALEDEX.dataPro
                 if (!fileinfo.Exists) return false;
                 System.IO.FileInfo rarfileinfo = new System.IO.FileInfo(rarFilename);
                 if (!rarfileinfo.Exists) return false;
-                System.Diagnostics.Process youApp = new System.Diagnostics.Process();
-                youApp.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                youApp.StartInfo.FileName = fileinfo.FullName;
-                youApp.StartInfo.WorkingDirectory = _topath;
-                youApp.StartInfo.Arguments = "x " + '\"' + rarFilename.Replace("\"", "") + '\"' + " -y -v -r -o+";
-                youApp.Start();
-                youApp.WaitForExit();
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                process.StartInfo.FileName = fileinfo.FullName;
+                process.StartInfo.WorkingDirectory = _topath;
+                process.StartInfo.Arguments = "x " + '\"' + rarFilename.Replace("\"", "") + '\"' + " -y -v -r -o+";
+                process.Start();
+                process.WaitForExit();
                 System.Threading.Thread.Sleep(1000);
                 return true;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
                 return false;
             }
         }
@@ -732,28 +718,28 @@ namespace DRALEDEX.dataPro
             {
                 string[] strary = rarFilename.Split('\\');
                 string path = rarFilename.Substring(0, rarFilename.Length - strary[strary.Length - 1].Length);
-                string filename = strary[strary.Length - 1].ToString();
+                string filename = strary[strary.Length - 1];
                 System.IO.DirectoryInfo direinfo = new System.IO.DirectoryInfo(rarFilename);
                 if (!direinfo.Exists) return false;
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(rarexefile);
                 if (!fileinfo.Exists) return false;
-                System.Diagnostics.Process youApp = new System.Diagnostics.Process();
-                youApp.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                youApp.StartInfo.FileName = rarexefile;
-                youApp.StartInfo.WorkingDirectory = path;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                process.StartInfo.FileName = rarexefile;
+                process.StartInfo.WorkingDirectory = path;
                 if (archfile.Trim().Equals(""))
                 {
-                    youApp.StartInfo.Arguments = " a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + filename + '\"';
+                    process.StartInfo.Arguments = " a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + filename + '\"';
                 }
                 else
                 {
-                    youApp.StartInfo.Arguments = " a -ap " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + filename + '\"';
+                    process.StartInfo.Arguments = " a -ap " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + filename + '\"';
                 }
-                youApp.Start();
-                youApp.WaitForExit();
+                process.Start();
+                process.WaitForExit();
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -773,28 +759,28 @@ namespace DRALEDEX.dataPro
             {
                 string[] strary = rarFilename.Split('\\');
                 string path = rarFilename.Substring(0, rarFilename.Length - strary[strary.Length - 1].Length);
-                string filename = strary[strary.Length - 1].ToString();
+                string filename = strary[strary.Length - 1];
                 System.IO.DirectoryInfo direinfo = new System.IO.DirectoryInfo(rarFilename);
                 if (!direinfo.Exists) return false;
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(rarexefile);
                 if (!fileinfo.Exists) return false;
-                System.Diagnostics.Process youApp = new System.Diagnostics.Process();
-                youApp.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                youApp.StartInfo.FileName = rarexefile;
-                youApp.StartInfo.WorkingDirectory = rarFilename;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                process.StartInfo.FileName = rarexefile;
+                process.StartInfo.WorkingDirectory = rarFilename;
                 if (archfile.Trim().Equals(""))
                 {
-                    youApp.StartInfo.Arguments = " a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + _filefilter.Replace("\"", "") + '\"';
+                    process.StartInfo.Arguments = " a " + '\"' + filename + ".rar" + '\"' + ' ' + '\"' + _filefilter.Replace("\"", "") + '\"';
                 }
                 else
                 {
-                    youApp.StartInfo.Arguments = " a -ap " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + _filefilter.Replace("\"", "") + '\"';
+                    process.StartInfo.Arguments = " a -ap " + '\"' + archfile.Replace("\"", "") + '\"' + ' ' + '\"' + _filefilter.Replace("\"", "") + '\"';
                 }
-                youApp.Start();
-                youApp.WaitForExit();
+                process.Start();
+                process.WaitForExit();
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }

@@ -36,7 +36,7 @@ namespace DRALEDEX.dataPro
         /// This is the cap on messages kept in the active file for one jid, and also the size at
         /// which a history file is closed.
         /// </summary>
-        public const int messagelimitrecore = 1500;    
+        public const int messagelimitrecord = 1500;    
 
         private Dictionary<string, ImageBrush> _headimage=new Dictionary<string,ImageBrush>();
         private ImageBrush _commheadimage = new ImageBrush() { ImageSource = commcs.Utils.convertBitmapToBitmapImage(DRALEDEX.Properties.Resources.avatar_default) };
@@ -388,7 +388,7 @@ namespace DRALEDEX.dataPro
                     addImages(_myheader);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             
@@ -398,7 +398,7 @@ namespace DRALEDEX.dataPro
         /// Missing pinyin is filled in and saved only on the first search. The search object and
         /// its handler are also created then, so the handler is subscribed exactly once.
         /// </summary>
-        public void getSearch(string _m)
+        public void getSearch(string _keyword)
         {
             if (_searchfriend == null)
             {
@@ -415,10 +415,10 @@ namespace DRALEDEX.dataPro
                 _searchfriend = new DRALEDEX.dataPro.searchPro.searchMain();
                 _searchfriend.onsearchovered += new searchPro.searchMain.searchovered(_searchfriend_onsearchover);
             }
-             _searchfriend.search(_m);
+             _searchfriend.search(_keyword);
         }
 
-        public void getSearch(string _m,Dictionary<string,string> _difilter)
+        public void getSearch(string _keyword,Dictionary<string,string> _difilter)
         {
             if (_searchfriend == null)
             {
@@ -436,7 +436,7 @@ namespace DRALEDEX.dataPro
                 _searchfriend = new DRALEDEX.dataPro.searchPro.searchMain();
                 _searchfriend.onsearchovered += new searchPro.searchMain.searchovered(_searchfriend_onsearchover);
             }
-            _searchfriend.search(_m,_difilter);
+            _searchfriend.search(_keyword,_difilter);
         }
 
         public delegate void searchresult(List<MessageListItemFile> _lstmsg);
@@ -479,7 +479,7 @@ namespace DRALEDEX.dataPro
                 {
                     Microsoft.International.Converters.PinYinConverter.ChineseChar chineseChar = new Microsoft.International.Converters.PinYinConverter.ChineseChar(obj);
 
-                    string t = chineseChar.Pinyins[0].ToString();
+                    string t = chineseChar.Pinyins[0];
                     r += t.Substring(0, t.Length - 1);
                 }
                 catch
@@ -505,7 +505,7 @@ namespace DRALEDEX.dataPro
                 {
                     Microsoft.International.Converters.PinYinConverter.ChineseChar chineseChar = new Microsoft.International.Converters.PinYinConverter.ChineseChar(obj);
 
-                    string t = chineseChar.Pinyins[0].ToString();
+                    string t = chineseChar.Pinyins[0];
                     r += t.Substring(0, 1);
                 }
                 catch
@@ -750,7 +750,7 @@ namespace DRALEDEX.dataPro
                 _lstall.Add(_rf);                
             }
             _lstmygroup = _lstall;
-            _dimyroom = _diall; ;
+            _dimyroom = _diall;
             //save file
             string _filemygroup = String.Format(this._filemygroup, Global.getinstance().MyAccount.userId);
             SaveDataToFile.getInstance().SaveData(_filemygroup, _lstmygroup);
@@ -1179,8 +1179,8 @@ namespace DRALEDEX.dataPro
                 {
                     // The pattern includes "_h", so jid "12" does not match files that belong to
                     // jid "123".
-                    string _tn = string.Format("mo{0}_h*.dat", _jid);
-                    FileInfo[] _lstfi = dir.GetFiles(_tn);
+                    string _pattern = string.Format("mo{0}_h*.dat", _jid);
+                    FileInfo[] _lstfi = dir.GetFiles(_pattern);
                     foreach (var fi in _lstfi)
                     {
                         if (_fi == null)
@@ -1216,7 +1216,7 @@ namespace DRALEDEX.dataPro
             // is.
             if (_lst != null && _lst.Count>0)
             {
-                if (_lst.Count > messagelimitrecore)
+                if (_lst.Count > messagelimitrecord)
                 {
                    
                     List<MessageobjectFile> _tempold=new List<MessageobjectFile>();
@@ -1224,7 +1224,7 @@ namespace DRALEDEX.dataPro
                     // The surplus above the limit is what moves to history. With 1530 messages,
                     // _starti is 30, so the first 30 are archived and the last 1500 stay in the
                     // active file.
-                    int _starti = _lst.Count - messagelimitrecore;
+                    int _starti = _lst.Count - messagelimitrecord;
                     // A surplus under 20 is not archived. The whole list is written to the active
                     // file as it is. With 1510 messages, all 1510 are kept, and archiving waits
                     // until the surplus reaches 20.
@@ -1247,35 +1247,35 @@ namespace DRALEDEX.dataPro
                     }
                     // Archived messages are appended to the newest history file for this jid. A
                     // new file is started only when there is none yet, or when the newest one
-                    // already holds more than messagelimitrecore entries.
+                    // already holds more than messagelimitrecord entries.
                     FileInfo _lastfile = getLastOldFile(_jid);
                     
                     string _oldfile="";
-                    List<MessageobjectFile> _lstathisold = new List<MessageobjectFile>();
+                    List<MessageobjectFile> _lsthistory = new List<MessageobjectFile>();
                     if (_lastfile == null)
                     {                        
                         _oldfile = string.Format(_filemessageold, Global.getinstance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
-                        _lstathisold.AddRange(_tempold);
+                        _lsthistory.AddRange(_tempold);
                         _diJidOldFile[_jid] = new FileInfo(_oldfile);
                     }
                     else
                     {
                         _oldfile = _lastfile.FullName;
-                        object lo = SaveDataToFile.getInstance().GetData(_oldfile);
-                        if (lo != null)
+                        object _objold = SaveDataToFile.getInstance().GetData(_oldfile);
+                        if (_objold != null)
                         {
-                            _lstathisold = (List<MessageobjectFile>)lo;
+                            _lsthistory = (List<MessageobjectFile>)_objold;
                             // The size check runs on the history file as loaded, before this batch
                             // is added. A history file can therefore grow past the limit by one
                             // batch before a new one is started.
-                            if (_lstathisold.Count > messagelimitrecore)
+                            if (_lsthistory.Count > messagelimitrecord)
                             {
                                 // A new history file is named by the current time to the second,
                                 // as mo{jid}_h{yyyyMMddHHmmss}.dat. getLastOldFile later chooses
                                 // among these files by creation time, not by name.
                                 _oldfile = string.Format(_filemessageold, Global.getinstance().MyAccount.userId, _jid, DateTime.Now.ToString("yyyyMMddHHmmss"));
-                                _lstathisold=new List<MessageobjectFile>();
-                                _lstathisold.AddRange(_tempold);
+                                _lsthistory=new List<MessageobjectFile>();
+                                _lsthistory.AddRange(_tempold);
                                 // The cached newest file is replaced only when a cache entry
                                 // already exists for this jid.
                                 if(_diJidOldFile.ContainsKey(_jid)){
@@ -1285,22 +1285,22 @@ namespace DRALEDEX.dataPro
                             }
                             else
                             {
-                                _lstathisold.AddRange(_tempold);
+                                _lsthistory.AddRange(_tempold);
                             }
                         }
                         else
                         {
-                            _lstathisold.AddRange(_tempold);
+                            _lsthistory.AddRange(_tempold);
                         }
 
                     }
                     // The history file is written before the active file. The caller's list is
                     // then replaced with the kept part only, so its next save does not archive the
                     // same messages again.
-                    SaveDataToFile.getInstance().SaveData2Task(_oldfile, _lstathisold);
+                    SaveDataToFile.getInstance().SaveData2Task(_oldfile, _lsthistory);
                     SaveDataToFile.getInstance().SaveData2Task(_filemsgobjfile, _tempnew);
                     // _lst is passed by ref so that the caller keeps just the last
-                    // messagelimitrecore entries after archiving.
+                    // messagelimitrecord entries after archiving.
                     _lst = _tempnew;
                 }else
                 {
