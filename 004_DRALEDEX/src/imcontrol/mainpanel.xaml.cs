@@ -279,8 +279,7 @@ namespace DRALEDEX.imcontrol
             // An existing view decides whether the message id was already shown.
             if (_dimsgcontrol.ContainsKey(_key))
             {
-                bool _rets = _dimsgcontrol[_key].existMessageid(_msg.messageId);
-                return _rets;
+                return _dimsgcontrol[_key].existMessageid(_msg.messageId);
             }
             else
             {
@@ -457,13 +456,11 @@ namespace DRALEDEX.imcontrol
         {
             this.Invoke(() =>
             {
-                bool _isexist = false;
                 // Stops at the first view that accepts the message id.
                 foreach (msgsend c in _dimsgcontrol.Values)
                 {
                     if (c.alterMessageState(_messageid, _state))
                     {
-                        _isexist = true;
                         break;
                     }
                 }
@@ -781,24 +778,24 @@ namespace DRALEDEX.imcontrol
         {
             if (e.Key == Key.Up)
             {
-                if (_searchlist.Lb_seach.SelectedIndex > 0)
+                if (_searchlist.Lb_search.SelectedIndex > 0)
                 {
-                    _searchlist.Lb_seach.SelectedIndex--;
+                    _searchlist.Lb_search.SelectedIndex--;
                 }
                 else
                 {
-                    _searchlist.Lb_seach.SelectedIndex = _searchlist.Lb_seach.Items.Count - 1;
+                    _searchlist.Lb_search.SelectedIndex = _searchlist.Lb_search.Items.Count - 1;
                 }
             }
             if (e.Key == Key.Down)
             {
-                if (_searchlist.Lb_seach.SelectedIndex > -1 && _searchlist.Lb_seach.SelectedIndex + 1 < _searchlist.Lb_seach.Items.Count)
+                if (_searchlist.Lb_search.SelectedIndex > -1 && _searchlist.Lb_search.SelectedIndex + 1 < _searchlist.Lb_search.Items.Count)
                 {
-                    _searchlist.Lb_seach.SelectedIndex++;
+                    _searchlist.Lb_search.SelectedIndex++;
                 }
                 else
                 {
-                    _searchlist.Lb_seach.SelectedIndex = 0;
+                    _searchlist.Lb_search.SelectedIndex = 0;
                 }
             }
 
@@ -821,24 +818,24 @@ namespace DRALEDEX.imcontrol
         {
             if (e.Key == Key.Up)
             {
-                if (_searchlist.Lb_seach.SelectedIndex > 0)
+                if (_searchlist.Lb_search.SelectedIndex > 0)
                 {
-                    _searchlist.Lb_seach.SelectedIndex--;
+                    _searchlist.Lb_search.SelectedIndex--;
                 }
                 else
                 {
-                    _searchlist.Lb_seach.SelectedIndex = _searchlist.Lb_seach.Items.Count - 1;
+                    _searchlist.Lb_search.SelectedIndex = _searchlist.Lb_search.Items.Count - 1;
                 }
             }
             if (e.Key == Key.Down)
             {
-                if (_searchlist.Lb_seach.SelectedIndex > -1 && _searchlist.Lb_seach.SelectedIndex + 1 < _searchlist.Lb_seach.Items.Count)
+                if (_searchlist.Lb_search.SelectedIndex > -1 && _searchlist.Lb_search.SelectedIndex + 1 < _searchlist.Lb_search.Items.Count)
                 {
-                    _searchlist.Lb_seach.SelectedIndex++;
+                    _searchlist.Lb_search.SelectedIndex++;
                 }
                 else
                 {
-                    _searchlist.Lb_seach.SelectedIndex = 0;
+                    _searchlist.Lb_search.SelectedIndex = 0;
                 }
             }
             if (e.Key == Key.Return)

@@ -57,7 +57,7 @@ namespace DRALEDEX.imcontrol
 
         public event messageAdds onmessageAdds;
 
-        #region Notification689
+        #region Notification
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged(string propertyName = null)
@@ -371,9 +371,9 @@ namespace DRALEDEX.imcontrol
         {
             if (_item is List)
             {
-                List _tempp = _item as List;
-                int _nindex = _tempp.StartIndex;
-                foreach (var _itemdd in _tempp.ListItems)
+                List _list = _item as List;
+                int _nindex = _list.StartIndex;
+                foreach (var _listitem in _list.ListItems)
                 {
                     // Each list item gets a newline, its number and the "<<**>>" marker. The
                     // item's paragraph then swaps the marker for "、". A list starting at 1 with
@@ -381,25 +381,25 @@ namespace DRALEDEX.imcontrol
                     sb.Append("\n");
                     sb.Append(_nindex);
                     sb.Append("<<**>>");
-                    createMRTBContent(ref sb, ref _lstret, _itemdd);
+                    createMRTBContent(ref sb, ref _lstret, _listitem);
                     _nindex += 1;
                 }
             }
             else if (_item is ListItem)
             {
-                foreach (var _itemlll in (_item as ListItem).Blocks)
+                foreach (var _block in (_item as ListItem).Blocks)
                 {
-                    createMRTBContent(ref sb, ref _lstret, _itemlll);
+                    createMRTBContent(ref sb, ref _lstret, _block);
                 }
             }
             else if (_item is BlockUIContainer)
             {
                 if (((BlockUIContainer)_item).Child != null)
                 {
-                    UIElement _tempcvvv = ((BlockUIContainer)_item).Child;
-                    if (_tempcvvv is Image)
+                    UIElement _child = ((BlockUIContainer)_item).Child;
+                    if (_child is Image)
                     {
-                        Image _timg = (Image)_tempcvvv;
+                        Image _timg = (Image)_child;
                         if(_timg.Tag != null)
                         {
                             sb.Append(_timg.Tag.ToString());
@@ -446,10 +446,10 @@ namespace DRALEDEX.imcontrol
             }
             else if (_item is Run)
             {
-                string _tempvvv = (_item as Run).Text;
-                if (!string.IsNullOrEmpty(_tempvvv))
+                string _text = (_item as Run).Text;
+                if (!string.IsNullOrEmpty(_text))
                 {
-                    sb.Append(_tempvvv);
+                    sb.Append(_text);
                 }
             }
             else if (_item is LineBreak)
@@ -491,15 +491,15 @@ namespace DRALEDEX.imcontrol
                 
                 if (sb.Length>0)
                 {
-                    string _teststring = sb.ToString();
+                    string _text = sb.ToString();
                     // A buffer ending in the marker means this paragraph is the body of a list
                     // item, so no newline goes in. Replace acts on every "<<**>>" still in the
                     // buffer.
-                    if(_teststring.EndsWith("<<**>>"))
+                    if(_text.EndsWith("<<**>>"))
                     {
-                        _teststring = _teststring.Replace("<<**>>", "、");
+                        _text = _text.Replace("<<**>>", "、");
                         sb.Clear();
-                        sb.Append(_teststring);
+                        sb.Append(_text);
                     }
                     else
                     {
@@ -508,18 +508,18 @@ namespace DRALEDEX.imcontrol
                         sb.Append("\n");
                     }
                 }
-                foreach (var _itemdd in (_item as Paragraph).Inlines)
+                foreach (var _inline in (_item as Paragraph).Inlines)
                 {
-                    if (_itemdd is Run)
+                    if (_inline is Run)
                     {
-                        var _rtbrun = (_itemdd as Run).Text;
+                        var _rtbrun = (_inline as Run).Text;
                         if (!string.IsNullOrEmpty(_rtbrun))
                         {
                             sb.Append(_rtbrun);
                         }
-                    }else if(_itemdd is Hyperlink)
+                    }else if(_inline is Hyperlink)
                     {
-                        Hyperlink _tempembedfile = _itemdd as Hyperlink;
+                        Hyperlink _tempembedfile = _inline as Hyperlink;
                         if("file".Equals(_tempembedfile.Tag))
                         {
                             if (sb.Length > 0)
@@ -532,19 +532,19 @@ namespace DRALEDEX.imcontrol
                         }
                         
                     }
-                    else if(_itemdd is Span)
+                    else if(_inline is Span)
                     {
-                        foreach (var item in ((Span)_itemdd).Inlines)
+                        foreach (var item in ((Span)_inline).Inlines)
                         {
                             createMRTBContent(ref sb, ref _lstret, item);
                         }
-                    }else if(_itemdd is LineBreak)
+                    }else if(_inline is LineBreak)
                     {
                         sb.Append("\n");
                     }
-                    else if (_itemdd is InlineUIContainer)
+                    else if (_inline is InlineUIContainer)
                     {
-                        InlineUIContainer _tempItem = _itemdd as InlineUIContainer;
+                        InlineUIContainer _tempItem = _inline as InlineUIContainer;
                         Image _tempimg = _tempItem.Child as Image;
                         if (_tempimg == null) sb.Append(" ");
                         else
@@ -1044,14 +1044,14 @@ namespace DRALEDEX.imcontrol
 
                 // If the editor behavior has already used this Enter, the press is consumed and
                 // the flag reset, so the next Enter sends.
-                if (!rtbIntelliseanse.UseEnter)
+                if (!rtbIntellisense.UseEnter)
                 {
                     // btn_send_Click reads neither argument, so nulls are passed.
                     btn_send_Click(null, null);
                 }
                 else
                 {
-                    rtbIntelliseanse.UseEnter = false;
+                    rtbIntellisense.UseEnter = false;
                 }
             }
             else
@@ -1091,8 +1091,7 @@ namespace DRALEDEX.imcontrol
 
         private void btn_card_Click(object sender, RoutedEventArgs e)
         {
-             cappic _pic = null;
-            _pic = new cappic();
+            cappic _pic = new cappic();
             _pic.onPicOver += new cappic.PicOver(_pic_onPicOver);
             // The main window is minimized during capture so it stays out of the screenshot, and
             // restored afterwards. ShowDialog blocks until the capture window closes; the chosen
@@ -1105,17 +1104,17 @@ namespace DRALEDEX.imcontrol
             _pic.ShowDialog();
         }
 
-        private void _pic_onPicOver(System.Drawing.Bitmap _mapic)
+        private void _pic_onPicOver(System.Drawing.Bitmap _bitmap)
         {
             Application.Current.Dispatcher.Invoke(new Action(delegate () {
-                if (_mapic != null)
+                if (_bitmap != null)
                 {
                     // The inserted image has no Tag, so on send it is saved to a temporary file
                     // and sent as an image, not as emoji text. A null bitmap inserts nothing.
-                    Image _cwww = new Image() { Source = _mapic.convertBitmapToBitmapImage()};
+                    Image _image = new Image() { Source = _bitmap.convertBitmapToBitmapImage()};
 
-                    _cwww.Stretch = Stretch.Uniform;
-                    new InlineUIContainer(_cwww, rtf_sendMessage.Selection.Start);
+                    _image.Stretch = Stretch.Uniform;
+                    new InlineUIContainer(_image, rtf_sendMessage.Selection.Start);
                 }
             }));
         }
@@ -1155,7 +1154,7 @@ namespace DRALEDEX.imcontrol
         /// </summary>
         private void Emoji_Loaded(object sender, RoutedEventArgs e)
         {
-            if (gd_experssion.Children.Count > 0) return;
+            if (gd_expression.Children.Count > 0) return;
             //生成表情包 
             for (int i = 0; i < Global.getinstance().emojiDic.Count; i++)
             {
@@ -1175,7 +1174,7 @@ namespace DRALEDEX.imcontrol
                 _emojiButton.VerticalAlignment = VerticalAlignment.Top;
                 _emojiButton.HorizontalAlignment = HorizontalAlignment.Left;
                 _emojiButton.Click += new RoutedEventHandler(bd_mouseDown);
-                gd_experssion.Children.Add(_emojiButton);
+                gd_expression.Children.Add(_emojiButton);
             }
         }
 

@@ -55,7 +55,7 @@ namespace DRALEDEX.imcontrol
         /// </summary>
         public void Selected()
         {
-            imbo.MessageListItem cur = Lb_seach.SelectedItem as imbo.MessageListItem;
+            imbo.MessageListItem cur = Lb_search.SelectedItem as imbo.MessageListItem;
             if (cur != null)
             {
                 if (string.IsNullOrEmpty(cur.Jid))
@@ -85,7 +85,7 @@ namespace DRALEDEX.imcontrol
 
         private void Lb_seach_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            imbo.MessageListItem cur = Lb_seach.SelectedItem as imbo.MessageListItem;
+            imbo.MessageListItem cur = Lb_search.SelectedItem as imbo.MessageListItem;
             if (cur != null)
             {
                 if (string.IsNullOrEmpty(cur.Jid))

@@ -16,7 +16,7 @@ namespace DRALEDEX.imcontrol.msginfo
     /// </summary>
     public class cappic : Window
     {
-        public delegate void PicOver(Bitmap _mapic);
+        public delegate void PicOver(Bitmap _bitmap);
         public event PicOver onPicOver;
 
         private Bitmap _screen;
