@@ -32,9 +32,9 @@ namespace DRALEDEX.imcontrol.msginfo
     {
 
         // 自己发送的消息背景色
-        private static string mineSendcor = "#8DE9DC";
+        private static string mineSendColor = "#8DE9DC";
         // 别人发送的消息背景色
-        private static string friSendcor = "#FFF";
+        private static string friendSendColor = "#FFF";
 
         protected MediaView mediaView;
         protected PhotoView photoView;
@@ -90,7 +90,7 @@ namespace DRALEDEX.imcontrol.msginfo
             isRight = (message.fromUserId == Global.getinstance().MyAccount.userId);
             // Group detection rests only on jid length: a 21-character jid counts as a group, a
             // 20-character one does not.
-            isGroup = (message.jid.Length > 20 ? true : false);
+            isGroup = message.jid.Length > 20;
 
             this.Uid = message.messageId;
 
@@ -148,7 +148,7 @@ namespace DRALEDEX.imcontrol.msginfo
                 // negative right margin.
                 timeStamp.Margin = new System.Windows.Thickness(-120, 0, 0, 0);
 
-                msgBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(mineSendcor));
+                msgBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(mineSendColor));
                 msgBorder.Margin = new System.Windows.Thickness(0, 30, 40, 6);
                 msgBorder.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                 msgBorder.MouseEnter += chatHoverMe;
@@ -209,7 +209,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
                 gdchat.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
 
-                msgBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(friSendcor));
+                msgBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(friendSendColor));
                 msgBorder.Margin = new System.Windows.Thickness(40, 30, 0, 6);
                 msgBorder.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                 msgBorder.MouseEnter += chatHoverF;
@@ -246,7 +246,7 @@ namespace DRALEDEX.imcontrol.msginfo
                     // Only other members' avatars in a group get a context menu. Your own avatar
                     // gets none.
                     imgHead.ContextMenu = new ContextMenu();
-                    headConextMenuQueue(new dataOfUser() { nickname = message.fromUserName, userId = message.fromUserId });
+                    headContextMenuQueue(new dataOfUser() { nickname = message.fromUserName, userId = message.fromUserId });
                 }
                 else
                 {
@@ -429,7 +429,7 @@ namespace DRALEDEX.imcontrol.msginfo
         {
             // From is fixed, so each hover restarts at the base colour even if a leave animation
             // is still running.
-            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString(mineSendcor), (Color)ColorConverter.ConvertFromString("#7BD9CB"), new Duration(TimeSpan.FromSeconds(0.3)));
+            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString(mineSendColor), (Color)ColorConverter.ConvertFromString("#7BD9CB"), new Duration(TimeSpan.FromSeconds(0.3)));
             msgBorder.Background.BeginAnimation(SolidColorBrush.ColorProperty, colorAnimation);
 
             DoubleAnimation buttonAnimation = new DoubleAnimation(100, new Duration(TimeSpan.FromSeconds(0.2)));
@@ -438,7 +438,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void chatLeaveMe(object sender, MouseEventArgs e)
         {
-            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString("#7BD9CB"), (Color)ColorConverter.ConvertFromString(mineSendcor), new Duration(TimeSpan.FromSeconds(0.3)));
+            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString("#7BD9CB"), (Color)ColorConverter.ConvertFromString(mineSendColor), new Duration(TimeSpan.FromSeconds(0.3)));
             msgBorder.Background.BeginAnimation(SolidColorBrush.ColorProperty, colorAnimation);
 
             DoubleAnimation buttonAnimation = new DoubleAnimation(0, new Duration(TimeSpan.FromSeconds(0.2)));
@@ -447,7 +447,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void chatHoverF(object sender, InputEventArgs e)
         {
-            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString(friSendcor), (Color)ColorConverter.ConvertFromString("#DDD"), new Duration(TimeSpan.FromSeconds(0.3)));
+            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString(friendSendColor), (Color)ColorConverter.ConvertFromString("#DDD"), new Duration(TimeSpan.FromSeconds(0.3)));
             msgBorder.Background.BeginAnimation(SolidColorBrush.ColorProperty, colorAnimation);
 
             DoubleAnimation buttonAnimation = new DoubleAnimation(100, new Duration(TimeSpan.FromSeconds(0.2)));
@@ -459,7 +459,7 @@ namespace DRALEDEX.imcontrol.msginfo
         {
             // "#DDDDDD" is the same colour as the "#DDD" used on hover, so leave starts where
             // hover ended.
-            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString("#DDDDDD"), (Color)ColorConverter.ConvertFromString(friSendcor), new Duration(TimeSpan.FromSeconds(0.3)));
+            ColorAnimation colorAnimation = new ColorAnimation((Color)ColorConverter.ConvertFromString("#DDDDDD"), (Color)ColorConverter.ConvertFromString(friendSendColor), new Duration(TimeSpan.FromSeconds(0.3)));
             msgBorder.Background.BeginAnimation(SolidColorBrush.ColorProperty, colorAnimation);
 
             DoubleAnimation buttonAnimation = new DoubleAnimation(0, new Duration(TimeSpan.FromSeconds(0.2)));
@@ -495,11 +495,9 @@ namespace DRALEDEX.imcontrol.msginfo
         /// <param name="type"></param>
         private void msgContextMenuQueue(kWCMessageType type)
         {
-
-            kWCMessageType messageType = type;
             // Types outside this list get no forward or recall items. Note that it is the cell's
             // own menu that is cleared here, not the bubble's.
-            if (messageType != kWCMessageType.kWCMessageTypeText && messageType != kWCMessageType.kWCMessageTypeGif && messageType != kWCMessageType.kWCMessageTypeImage && messageType != kWCMessageType.kWCMessageTypeVideo && messageType != kWCMessageType.kWCMessageTypeLocation && messageType != kWCMessageType.kWCMessageTypeLink && messageType != kWCMessageType.kWCMessageTypeFile)
+            if (type != kWCMessageType.kWCMessageTypeText && type != kWCMessageType.kWCMessageTypeGif && type != kWCMessageType.kWCMessageTypeImage && type != kWCMessageType.kWCMessageTypeVideo && type != kWCMessageType.kWCMessageTypeLocation && type != kWCMessageType.kWCMessageTypeLink && type != kWCMessageType.kWCMessageTypeFile)
             {
                 this.ContextMenu = null;
                 return;
@@ -514,10 +512,10 @@ namespace DRALEDEX.imcontrol.msginfo
             {
                 // The recall window is five minutes, with timestamps taken as seconds. Recall is
                 // offered only while under 300 seconds have passed since timeSend. A message sent
-                // 120 seconds ago gets a timer of (300 - 120) * 1000 = 180000 ms. Since kwCMessage
+                // 120 seconds ago gets a timer of (300 - 120) * 1000 = 180000 ms. Since elapsed
                 // is below 300, the interval is always at least 1000 ms.
-                long kwCMessage = Utils.DatetimeToStamp(System.DateTime.Now) - message.timeSend;
-                if (kwCMessage < 300)
+                long elapsed = Utils.DatetimeToStamp(System.DateTime.Now) - message.timeSend;
+                if (elapsed < 300)
                 {
                     MenuItem recallMenu = new MenuItem
                     {
@@ -528,7 +526,7 @@ namespace DRALEDEX.imcontrol.msginfo
                     msgBorder.ContextMenu.Items.Add(recallMenu);
 
                     System.Timers.Timer tm_DeleteRecall = new System.Timers.Timer();
-                    tm_DeleteRecall.Interval = (300 - kwCMessage) * 1000;
+                    tm_DeleteRecall.Interval = (300 - elapsed) * 1000;
                     tm_DeleteRecall.AutoReset = false;
                     
                     // System.Timers.Timer raises Elapsed off the UI thread, so the menu change is
@@ -547,7 +545,7 @@ namespace DRALEDEX.imcontrol.msginfo
             }
 
         }
-        private void headConextMenuQueue(dataOfUser userData)
+        private void headContextMenuQueue(dataOfUser userData)
         {
         }
 
