@@ -17,7 +17,7 @@ namespace DRALEDEX.comm
     {
         public delegate void JXHandle();
 
-        public delegate void JXProgressHandel(int progress);
+        public delegate void JXProgressHandle(int progress);
 
         public event JXHandle OnStart;//>>>>>>>>>>>线程开始
 
@@ -27,7 +27,7 @@ namespace DRALEDEX.comm
 
         public event JXHandle OnError;
 
-        public event JXProgressHandel OnProgress;
+        public event JXProgressHandle OnProgress;
 
         public string url { get; set; }
 
@@ -63,7 +63,7 @@ namespace DRALEDEX.comm
             var bitmap = new BitmapImage();
             try
             {
-                using (FileStream fileStreram = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (FileStream fileStream = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     BinaryReader br = new BinaryReader(File.OpenRead(fullPath));
                     FileInfo info = new FileInfo(fullPath);

@@ -16,7 +16,7 @@ namespace DRALEDEX.comm
 {
     public class JXHeadImgTask : JXBaseTask
     {
-        public ImageBrush imgebrush { get; set; }
+        public ImageBrush imagebrush { get; set; }
 
         public void GetHeadImgList(List<String> idList)
         {
@@ -70,7 +70,7 @@ namespace DRALEDEX.comm
                     cb.CreateFieldData(userId,filePath,fileMime,fileBytes),
                 };
                 byte[] postData = cb.JoinBytes(sendData);
-                var result = cb.UploadData(uploadHeadUrl, postData, out responseData);
+                cb.UploadData(uploadHeadUrl, postData, out responseData);
             }
             finally
             {
@@ -158,13 +158,13 @@ namespace DRALEDEX.comm
         /// </summary>
         public void setImage(BitmapSource bitmapSource)
         {
-            if (imgebrush != null)
+            if (imagebrush != null)
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     try
                     {
-                        imgebrush.ImageSource = bitmapSource;
+                        imagebrush.ImageSource = bitmapSource;
                     }
                     catch
                     {

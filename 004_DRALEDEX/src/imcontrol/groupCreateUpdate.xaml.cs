@@ -417,25 +417,25 @@ namespace DRALEDEX.imcontrol
                                 // returned by getCheckedData.
                                 if (!string.IsNullOrEmpty(_thisgrouplst[k].Jid))
                                 {
-                                    string _lj = _thisgrouplst[k].Jid;
+                                    string _userjid = _thisgrouplst[k].Jid;
                                     // A person in several departments gets one node per
                                     // department. Each new node is linked both ways with the
                                     // earlier ones, so every node's Lstothers lists all its other
                                     // copies.
-                                    if (_dijid.ContainsKey(_lj))
+                                    if (_dijid.ContainsKey(_userjid))
                                     {
-                                        for (int i = 0; i < _dijid[_lj].Count; i++)
+                                        for (int i = 0; i < _dijid[_userjid].Count; i++)
                                         {
-                                            _dijid[_lj][i].Lstothers.Add(_userviewitemcom);
-                                            _userviewitemcom.Lstothers.Add(_dijid[_lj][i]);
+                                            _dijid[_userjid][i].Lstothers.Add(_userviewitemcom);
+                                            _userviewitemcom.Lstothers.Add(_dijid[_userjid][i]);
                                         }
-                                        _dijid[_lj].Add(_userviewitemcom);
+                                        _dijid[_userjid].Add(_userviewitemcom);
                                     }
                                     else
                                     {
                                         List<groupTreeViewItem> _lstg = new List<groupTreeViewItem>();
                                         _lstg.Add(_userviewitemcom);
-                                        _dijid.Add(_lj, _lstg);
+                                        _dijid.Add(_userjid, _lstg);
                                     }
                                 }
                             }
@@ -491,21 +491,21 @@ namespace DRALEDEX.imcontrol
 
                                 if (!string.IsNullOrEmpty(_thisgrouplst[j].Jid))
                                 {
-                                    string _lj = _thisgrouplst[j].Jid;
-                                    if (_dijid.ContainsKey(_lj))
+                                    string _userjid = _thisgrouplst[j].Jid;
+                                    if (_dijid.ContainsKey(_userjid))
                                     {
-                                        for(int _i=0;_i<_dijid[_lj].Count;_i++)
+                                        for(int _i=0;_i<_dijid[_userjid].Count;_i++)
                                         {
-                                            _dijid[_lj][_i].Lstothers.Add(_userviewitemcom);
-                                            _userviewitemcom.Lstothers.Add(_dijid[_lj][_i]);
+                                            _dijid[_userjid][_i].Lstothers.Add(_userviewitemcom);
+                                            _userviewitemcom.Lstothers.Add(_dijid[_userjid][_i]);
                                         }
-                                        _dijid[_lj].Add(_userviewitemcom);
+                                        _dijid[_userjid].Add(_userviewitemcom);
                                     }
                                     else
                                     {
                                         List<groupTreeViewItem> _lstg = new List<groupTreeViewItem>();
                                         _lstg.Add(_userviewitemcom);
-                                        _dijid.Add(_lj, _lstg);
+                                        _dijid.Add(_userjid, _lstg);
                                     }
                                 }
                             }
