@@ -16,18 +16,18 @@ namespace DRALEDEX.comm
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             ImageBrush ib = new ImageBrush();
-            JXHeadImgTask avi = new JXHeadImgTask();
+            JXHeadImgTask headTask = new JXHeadImgTask();
             if (value != null)
             {
                 if (value is string)
                 {
                     String id = value.ToString();
-                    avi.OnFinish += new JXBaseTask.JXHandle(() =>
+                    headTask.OnFinish += new JXBaseTask.JXHandle(() =>
                     {
                     });
                     // GetHeadImg always returns the default avatar, so every string id shows the
                     // same picture.
-                    ib.ImageSource = (ImageSource)avi.GetHeadImg(id);
+                    ib.ImageSource = headTask.GetHeadImg(id);
                 }
             }
             return ib;

@@ -25,8 +25,7 @@ namespace DRALEDEX.comm
         /// </summary>
         private static object coerceValue(DependencyObject element, object value)
         {
-            bool ct = (bool)value;
-            return ct;
+            return value;
         }
         private static void onIsOpenChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
@@ -107,7 +106,7 @@ namespace DRALEDEX.comm
             this.AssociatedObject.PreviewKeyDown += associatedObject_KeyDown;
             this.AssociatedObject.PreviewKeyUp += associatedObject_PreviewKeyUp;
             this.AssociatedObject.LostFocus += associatedObject_LostFocus;
-            this.AssociatedObject.PreviewTextInput += AssociatedObject_PreviewTextInput; ;
+            this.AssociatedObject.PreviewTextInput += AssociatedObject_PreviewTextInput;
         }
 
         private void AssociatedObject_PreviewTextInput(object sender, TextCompositionEventArgs e)

@@ -50,7 +50,7 @@ namespace DRALEDEX.imcontrol
                 Timer timer = new Timer(loadTime);
 
                 //到达时间的时候执行事件；
-                timer.Elapsed += new System.Timers.ElapsedEventHandler(theout);
+                timer.Elapsed += new System.Timers.ElapsedEventHandler(loadTimeout);
 
                 //设置是执行一次（false）还是一直执行(true)；
                 timer.AutoReset = false;
@@ -61,7 +61,7 @@ namespace DRALEDEX.imcontrol
 
         }
 
-        private void theout(object sender, ElapsedEventArgs e)
+        private void loadTimeout(object sender, ElapsedEventArgs e)
         {
             // Elapsed runs on a thread-pool thread, so the hide is marshalled to the UI thread.
             Application.Current.Dispatcher.Invoke(

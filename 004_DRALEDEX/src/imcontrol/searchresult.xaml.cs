@@ -32,7 +32,7 @@ namespace DRALEDEX.imcontrol
             }
         }
 
-        public ObservableCollection<imbo.MessageListItem> searchessageList { get => _searchmessageList; set => _searchmessageList = value; }
+        public ObservableCollection<imbo.MessageListItem> searchmessageList { get => _searchmessageList; set => _searchmessageList = value; }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -42,7 +42,7 @@ namespace DRALEDEX.imcontrol
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private void Lb_seach_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Lb_search_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
 
@@ -83,7 +83,7 @@ namespace DRALEDEX.imcontrol
         /// </summary>
         public event imrequired onimrequired;
 
-        private void Lb_seach_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void Lb_search_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             imbo.MessageListItem cur = Lb_search.SelectedItem as imbo.MessageListItem;
             if (cur != null)

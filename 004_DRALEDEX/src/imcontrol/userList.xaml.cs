@@ -30,8 +30,7 @@ namespace DRALEDEX.imcontrol
             if (_initdata) return;
             for (var i = 0; i < dataPro.dataInfos.getinstance().Lstfriend.Count; i++)
             {
-                // A direct cast, so an entry of another type throws InvalidCastException.
-                imbo.leapuser _tuser = (imbo.leapuser)dataPro.dataInfos.getinstance().Lstfriend[i];
+                imbo.leapuser _tuser = dataPro.dataInfos.getinstance().Lstfriend[i];
                 // Friends with an empty Userid are left out of the list.
                 if (!string.IsNullOrEmpty(_tuser.Userid))
                 {

@@ -41,7 +41,7 @@ namespace DRALEDEX.imcontrol.msginfo
                 // Up steps back like Left, and Down steps forward like Right.
                 case Key.Up:
                     {
-                        preview();
+                        previousview();
                     }
                     break;
                 case Key.Right:
@@ -190,7 +190,7 @@ namespace DRALEDEX.imcontrol.msginfo
             }
         }
 
-        private void preview()
+        private void previousview()
         {
             // _curindex > 0 keeps the index in range and also blocks stepping back while it is
             // still -1.
@@ -252,7 +252,7 @@ namespace DRALEDEX.imcontrol.msginfo
         private void img_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             // A standard wheel notch has Delta 120, so each notch changes the scale by 0.12.
-            double num1 = (double)e.Delta / 1000;
+            double step = (double)e.Delta / 1000;
             // Zooming out stops only once both scales are below 0.3. Starting from 1.1, it ends at
             // 0.26.
             if (sfr.ScaleX < 0.3 && sfr.ScaleY < 0.3 && e.Delta < 0)
@@ -263,8 +263,8 @@ namespace DRALEDEX.imcontrol.msginfo
             // set by DisplayImage.
             sfr.CenterX = img.ActualWidth / 2;
             sfr.CenterY = img.ActualHeight / 2;
-            sfr.ScaleX += num1;
-            sfr.ScaleY += num1;
+            sfr.ScaleX += step;
+            sfr.ScaleY += step;
         }
         #endregion
 
@@ -288,15 +288,15 @@ namespace DRALEDEX.imcontrol.msginfo
         private void btn_min_Click(object sender, RoutedEventArgs e)
         {
             // Fixed steps of 0.1, stopping below 0.3 like the wheel.
-            double num1 = -0.1;
+            double step = -0.1;
             if (sfr.ScaleX < 0.3 && sfr.ScaleY < 0.3)
             {
                 return;
             }
             sfr.CenterX = img.ActualWidth / 2;
             sfr.CenterY = img.ActualHeight / 2;
-            sfr.ScaleX += num1;
-            sfr.ScaleY += num1;
+            sfr.ScaleX += step;
+            sfr.ScaleY += step;
         }
 
         #region 关闭
@@ -308,11 +308,11 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void btn_max_Click(object sender, RoutedEventArgs e)
         {
-            double num1 = 0.1;
+            double step = 0.1;
             sfr.CenterX = img.ActualWidth / 2;
             sfr.CenterY = img.ActualHeight / 2;
-            sfr.ScaleX += num1;
-            sfr.ScaleY += num1;
+            sfr.ScaleX += step;
+            sfr.ScaleY += step;
         }
         #endregion
         #region 显示控件
@@ -356,7 +356,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            preview();
+            previousview();
         }
 
         private void Grid_MouseDown_1(object sender, MouseButtonEventArgs e)
@@ -371,7 +371,7 @@ namespace DRALEDEX.imcontrol.msginfo
 
         private void btnPre_Click(object sender, RoutedEventArgs e)
         {
-            preview();
+            previousview();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
