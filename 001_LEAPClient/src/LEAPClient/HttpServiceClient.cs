@@ -96,9 +96,9 @@ namespace LEAPClient
                     writer.close();
 		
                 }
-                catch (Exception exx)
+                catch (Exception e)
                 {
-                    Console.Out.WriteLine(exx.Message);
+                    Console.Out.WriteLine(e.Message);
                     throw;
                 }
             }
@@ -166,16 +166,16 @@ namespace LEAPClient
                 try {
                     writer.close();
 			
-                } catch (Exception exx) {
-                    Console.Out.WriteLine(exx.Message);
+                } catch (Exception e) {
+                    Console.Out.WriteLine(e.Message);
                 }
 		
             }
             if(reader!=null){
                 try {
                     reader.close();
-                } catch (Exception exx) {
-                    Console.Out.WriteLine(exx.Message);
+                } catch (Exception e) {
+                    Console.Out.WriteLine(e.Message);
                 }
 		
             }
