@@ -211,49 +211,52 @@ namespace alvivio.upgrade.pro
 
         void cwfileDownLoader_Ending(object sender, EventArgs e)
         {
-            _overdown--;
-            string _fileupdatevername = ((Downloader)sender).LocalFile;
-            object _localver = SaveDataToFile.getInstance().GetData(_fileupdatevername);
-            if (_localver != null)
+            lock (this)
             {
-                updatefileinfo _updatefile = (updatefileinfo)_localver;
-                string _fnpath = _updatefile.Verinfo.Fnpath;
-                if (!_didown.ContainsKey(_fnpath))
+                _overdown--;
+                string _fileupdatevername = ((Downloader)sender).LocalFile;
+                object _localver = SaveDataToFile.getInstance().GetData(_fileupdatevername);
+                if (_localver != null)
                 {
-                    _didown.Add(_fnpath, _updatefile.Filedata);
-                }
-            }
-            try
-            {
-                FileInfo _downrepverinfo = new FileInfo(_fileupdatevername);
-                _downrepverinfo.Delete();
-            }
-            catch (Exception)
-            {
-            }
-            if (_overdown == 0)
-            {
-                Dictionary<string, byte[]> _dutmp = new Dictionary<string, byte[]>();
-                foreach (string _fnpath in _didown.Keys)
-                {
-                    if (!byteToFile(_fnpath, _didown[_fnpath]))
-                        return;
-                    _dutmp.Add(_fnpath, null);
-                }
-                SaveDataToFile.getInstance().SaveDataReturnLength(Path.Combine(_upgradedir,_tempdownfile), _dutmp);
-                if (onUpdateSysFileOver != null)
-                {
-                    if (_updateinfo == null)
+                    updatefileinfo _updatefile = (updatefileinfo)_localver;
+                    string _fnpath = _updatefile.Verinfo.Fnpath;
+                    if (!_didown.ContainsKey(_fnpath))
                     {
-                        _localver = SaveDataToFile.getInstance().GetData(_downverinfo);
-                        if (_localver != null)
-                        {
-                            _updateinfo = (updateinfo)_localver;
-                        }
+                        _didown.Add(_fnpath, _updatefile.Filedata);
                     }
-                    if (_updateinfo != null)
+                }
+                try
+                {
+                    FileInfo _downrepverinfo = new FileInfo(_fileupdatevername);
+                    _downrepverinfo.Delete();
+                }
+                catch (Exception)
+                {
+                }
+                if (_overdown == 0)
+                {
+                    Dictionary<string, byte[]> _dutmp = new Dictionary<string, byte[]>();
+                    foreach (string _fnpath in _didown.Keys)
                     {
-                        onUpdateSysFileOver(_updateinfo);
+                        if (!byteToFile(_fnpath, _didown[_fnpath]))
+                            return;
+                        _dutmp.Add(_fnpath, null);
+                    }
+                    SaveDataToFile.getInstance().SaveDataReturnLength(Path.Combine(_upgradedir,_tempdownfile), _dutmp);
+                    if (onUpdateSysFileOver != null)
+                    {
+                        if (_updateinfo == null)
+                        {
+                            _localver = SaveDataToFile.getInstance().GetData(_downverinfo);
+                            if (_localver != null)
+                            {
+                                _updateinfo = (updateinfo)_localver;
+                            }
+                        }
+                        if (_updateinfo != null)
+                        {
+                            onUpdateSysFileOver(_updateinfo);
+                        }
                     }
                 }
             }
